@@ -197,7 +197,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_CLF
             strBufferSql.Append(",'" + v_结束日期.ToString("yyyy-MM-dd") + "'");
             strBufferSql.Append(",'" + fn转义(v_材料查询码) + "'");
             strBufferSql.Append("," + (v_是否查询年月 ? "1" : "0"));
-            // The second flag and the last argument are always 1, whatever the caller passes.
+            // The second flag is always 1, whatever the caller passes.
             strBufferSql.Append(",1");
             strBufferSql.Append("," + (v_是否查询用途 ? "1" : "0"));
             strBufferSql.Append("," + (v_是否查询费用来源 ? "1" : "0"));
@@ -206,7 +206,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_CLF
             strBufferSql.Append("," + (v_是否查询材料查询码 ? "1" : "0"));
             strBufferSql.Append("," + (v_是否查询已占用未消耗 ? "1" : "0"));
             strBufferSql.Append("," + (v_是否查询已消耗 ? "1" : "0"));
-            strBufferSql.Append(","+1);
+            strBufferSql.Append(","+0);
             DataSet dataSetResult = DataBase.GetDataSetBySql(strBufferSql.ToString(), "待刷卡材料");
             return dataSetResult;
         }

@@ -261,13 +261,15 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX_AQ
                         where isnull(fkry.金额,0)>0 
 
                         AND  fkry.列表ID=(select TOP 1 LB.ID FROM PUB列表 LB WHERE LB.列表名称='AQA被检查人')
-                        group by  bm.部门编码,bm.部门名称
-                                            ) KJJF ON KJJF.部门编码=BMJF.部门编码
                         ");
                 if (v_自定义查询表达式.Length > 0)
                 {
                     sbSQL.AppendLine(v_自定义查询表达式);
                 }
+                sbSQL.AppendLine(@"
+                        group by  bm.部门编码,bm.部门名称
+                                            ) KJJF ON KJJF.部门编码=BMJF.部门编码
+                        ");
             }
 
             return this.DataBase.GetDataSetBySql(sbSQL.ToString(), "部门奖罚汇总");
@@ -388,13 +390,15 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX_AQ
                     where isnull(fkry.金额,0)>0 
 
                     AND  fkry.列表ID=(select TOP 1 LB.ID FROM PUB列表 LB WHERE LB.列表名称='AQA检查人')
-                        group by  bm.部门编码,bm.部门名称
-                        ) KJJF ON KJJF.部门编码=BMJF.部门编码
                     ");
                 if (v_自定义查询表达式.Length > 0)
                 {
                     sbSQL.AppendLine(v_自定义查询表达式);
                 }
+                sbSQL.AppendLine(@"
+                        group by  bm.部门编码,bm.部门名称
+                        ) KJJF ON KJJF.部门编码=BMJF.部门编码
+                    ");
             }
             
 

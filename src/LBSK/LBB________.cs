@@ -319,9 +319,8 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             
             if (v_bol劳保工种)
             {
-                // The job-type filter matches the allowance-cycle row's lookup code, not the
-                // job-type code.
-                v_sbsql.Append(" AND WZZQ.查询码 LIKE '%" + fn转义(v_str劳保工种) + "%'");
+                // The job-type filter matches the job type's lookup code, not the job-type code.
+                v_sbsql.Append(" AND LBGZ.查询码 LIKE '%" + fn转义(v_str劳保工种) + "%'");
             }
             
             if (v_bol职工编号)

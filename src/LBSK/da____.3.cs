@@ -198,9 +198,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                         par.Add(new DbParameter("操作员", "varchar", 50, ParameterDirection.Input, v_操作员));
                         par.Add(new DbParameter("部门编码", "varchar", 50, ParameterDirection.Input, v_部门编码));
                         par.Add(new DbParameter("职工编码", "varchar", 50, ParameterDirection.Input, v_职工编码));
-                        // The parameter name carries a trailing space; it is passed through as
-                        // written.
-                        par.Add(new DbParameter("申请日期 ", "datetime", 8, ParameterDirection.Input, v_申请日期));
+                        par.Add(new DbParameter("申请日期", "datetime", 8, ParameterDirection.Input, v_申请日期));
                         par.Add(new DbParameter("仓库编码", "varchar", 50, ParameterDirection.Input, v_仓库编码));
                         par.Add(new DbParameter("材料编码", "varchar", 50, ParameterDirection.Input, v_材料编码));
                         par.Add(new DbParameter("材料名称", "varchar", 100, ParameterDirection.Input, v_材料名称));

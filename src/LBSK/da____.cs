@@ -535,9 +535,12 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             , string v_str职工编码// 指定职工的编码
         )
         {
-            // The argument list matches fn充值 except that the combined money-and-goods flag is not
-            // folded in here, so a preview with only that flag set passes 0 for both money and
-            // goods while the real top-up passes 1.
+            // As in fn充值, the combined flag turns on both money and goods.
+            if (v_bol物资金额充值)
+            {
+                v_bol物资充值 = true;
+                v_bol金额充值 = true;
+            }
             System.Text.StringBuilder v_strBulider = new StringBuilder();
 
             v_strBulider.Append
@@ -1182,8 +1185,8 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             bool r_bol = true;
             try
             {
-                // Clearing the stored top-up status and saving the new job category share one
-                // transaction, so a failure in either leaves both tables as they were.
+                // Clearing the stored top-up status and saving the new job category and its history
+                // share one transaction, so a failure in any leaves the tables as they were.
                 DataBase.beginTran();
 
                 // Only row 0's 职工编码 is used, so the clear-out covers a single employee even when
@@ -1192,6 +1195,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 fn删除最新充值状态(v_DataTable职工工种.Rows[0]["职工编码"].ToString());
 
                 fn保存职工工种(v_DataTable职工工种);
+                fn保存职工工种变动历史(v_DataTable职工工种变动历史);
                 DataBase.commitTran();
             }
             catch (Exception e)
@@ -1281,6 +1285,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
 
             v_strBulider.AppendLine(@"     Inner join 职工 as zg with (noLock) on zg.职工编码 = ls.职工编码 ");
             v_strBulider.AppendLine(@"     Left Join LBB劳保工种 as lbb with (noLock) on lbb.劳保工种编码 = ls.劳保工种编码 ");
+            v_strBulider.AppendLine(@" Where ls.职工编码='" + fn转义(v_str职工编码) + @"'");
 
 
             DataBase.FillDataSetBySql(v_ds, v_ds.LBB劳保工种变动历史.TableName, v_strBulider.ToString());

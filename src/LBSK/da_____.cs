@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Pub;
-using Pub.Class;
 using Pub.DataAccess;
 using Pub.DataAccessBase;
 using DorleNix.Common.BELNEREN;

@@ -284,12 +284,12 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             StringBuilder sb = new StringBuilder();
             // MAX without GROUP BY always returns exactly one row. It is NULL when nothing
             // matches, so the empty-string check below decides the result, not the row count.
-            // Status rows are joined to cycles on material code only, and the job type code
-            // filters the cycle side.
+            // Status rows are joined to cycles on material code and on the employee's job type,
+            // and the job type code filters the cycle side.
             sb.Append(@"SELECT MAX(ZT.最新充值日期) AS 最新充值日期
                              FROM dbo.LBB劳保物资充值状态 AS ZT
                                  INNER JOIN dbo.职工 AS ZG ON ZT.职工编码 = ZG.职工编码
-                                 INNER JOIN dbo.LBB劳保工种物资充值周期 AS ZQ ON ZT.材料编码 = ZQ.材料编码
+                                 INNER JOIN dbo.LBB劳保工种物资充值周期 AS ZQ ON ZT.材料编码 = ZQ.材料编码 AND ZG.劳保工种 = ZQ.劳保工种编码
                              WHERE ZQ.劳保工种编码 = '" + fn转义(v_str劳保工种编码) + @"'
                                 AND ZQ.材料编码 = '" + fn转义(v_str材料编码) + @"' ");
 
