@@ -26,7 +26,8 @@ BEGIN
             ISNULL(SUM(CASE WHEN DJ.申请日期 >= @日 THEN DJ.实际金额 ELSE 0 END), 0),
             ISNULL(SUM(DJ.实际金额), 0)
         FROM 材料单据 DJ INNER JOIN 部门 BM ON BM.部门编码 = DJ.部门编码
-        WHERE DJ.申请日期 >= @起始日期 AND DJ.申请日期 < DATEADD(day, 1, @日) AND @是否生成合计 = 1
+        WHERE DJ.申请日期 >= @起始日期 AND DJ.申请日期 < DATEADD(day, 1, @日)
+        HAVING @是否生成合计 = 1
     ) T
     ORDER BY T.序, T.部门编码
 END

@@ -33,6 +33,27 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         X("INSERT INTO LBB劳保工种 (序号, 劳保工种编码, 劳保工种名称, 查询码, 禁用) VALUES (9, '" + v_编码 + "', '工种" + v_编码 + "', '" + v_查询码 + "', 0)");
     }
 
+    private void fn结存(string v_职工, decimal v_金额) { X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('" + v_职工 + "', " + v_金额 + ")"); }
+    private void fn结存(string v_职工, string v_材料, decimal v_数量) { X("INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES ('" + v_职工 + "', '" + v_材料 + "', " + v_数量 + ")"); }
+    /// <summary>台账行：出入类型 1 为充值（类型 10），2 为消耗（类型 20）；充值周期所属日期取操作时间。材料为 null 时写金额台账。</summary>
+    private void fn台账(string v_职工, string v_材料, int v_出入, decimal v_数, string v_时间, object v_单据ID = null)
+    {
+        string v_类型 = v_出入 == 1 ? "'10'" : "'20'";
+        if (v_材料 == null)
+            X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 充值周期所属日期, 金额, 出入类型, 操作员, 操作时间) VALUES (" + v_类型 + ", '" + v_职工 + "', 'GZ01', '" + v_时间 + "', " + v_数 + ", " + v_出入 + ", 'admin', '" + v_时间 + "')");
+        else
+            X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 充值周期所属日期, 数量, 出入类型, 操作员, 操作时间, 材料单据_ID) VALUES (" + v_类型 + ", '" + v_职工 + "', 'GZ01', '" + v_材料 + "', 1, '" + v_时间 + "', " + v_数 + ", " + v_出入 + ", 'admin', '" + v_时间 + "', " + (v_单据ID ?? "NULL") + ")");
+    }
+    /// <summary>劳保刷卡单据（实际数量、金额同计划），返回 ID。</summary>
+    private object fn单据(string v_编号, string v_部门, string v_职工, string v_材料, decimal v_数量, decimal v_金额, int v_状态, string v_时间)
+    {
+        string v_日期 = v_时间 == null ? "NULL" : "'" + v_时间 + "'";
+        string v_实际 = v_状态 == 4 ? v_数量 + ", " + v_金额 : "NULL, NULL";
+        X("INSERT INTO 材料单据 (单据编号, 部门编码, 职工编码, 费用编码, 计划数量, 计划金额, 实际数量, 实际金额, 料单状态, 记帐标志, 数据来源, 是否限量, 录入人, 录入时间, 发放日期) VALUES ('"
+            + v_编号 + "', '" + v_部门 + "', '" + v_职工 + "', '" + v_材料 + "', " + v_数量 + ", " + v_金额 + ", " + v_实际 + ", " + v_状态 + ", " + (v_状态 == 4 ? 1 : 0) + ", '劳保刷卡', 1, 'admin', " + v_日期 + ", " + (v_状态 == 4 ? v_日期 : "NULL") + ")");
+        return f.Db.GetScalarBySql("SELECT ID FROM 材料单据 WHERE 单据编号 = '" + v_编号 + "'");
+    }
+
     [Fact]
     public void 刷卡打印参数_读取config()
     {
@@ -45,22 +66,22 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
     public void 劳保刷卡_列表确认撤销()
     {
         fn职工("SW01", "SWA", "02", "GZ01");
-        X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('SW01', 200)");
-        X("INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES ('SW01', 'M002', 3)");
+        fn结存("SW01", 210m);
+        fn结存("SW01", "M002", 3m);
         da劳保刷卡 da = new da劳保刷卡();
         Data劳保刷卡_申请凭证 ds = new Data劳保刷卡_申请凭证();
         da.fn查询劳保待领物资列表(ds, "SW01", out decimal v_占用, out decimal v_账户);
-        Assert.Equal(200m, v_账户);
+        Assert.Equal(210m, v_账户);
         Assert.Equal(0m, v_占用);
         DataTable t = ds.申请凭证;
         Assert.Equal(2, t.Rows.Count);
-        // 限量物资按物资结存领取，不限量物资按账户金额购买（200 / 25 = 8）。
+        // 限量物资按物资结存领取，不限量物资按账户金额购买（210 / 25 取整 8）。
         Assert.Equal(new object[] { "M002", true, 3m, 3m, "K01" }, new object[] { t.Rows[0]["材料编码"], Pub.ConvertEx.ToBoolean(t.Rows[0]["是否限量"]), D(t.Rows[0]["结存数量"]), D(t.Rows[0]["可领数量"]), t.Rows[0]["仓库编码"] });
         Assert.Equal(new object[] { "M001", false, 8m }, new object[] { t.Rows[1]["材料编码"], Pub.ConvertEx.ToBoolean(t.Rows[1]["是否限量"]), D(t.Rows[1]["可领数量"]) });
 
         t.Rows[0]["申请数量"] = 2m; t.Rows[0]["申请金额"] = 240m;
         t.Rows[1]["申请数量"] = 3m; t.Rows[1]["申请金额"] = 75m;
-        da.fn确认劳保刷卡(ds, 200m, 0m, "SW01", "02", "admin", out string v_核算部门, out string v_核算部门名称);
+        da.fn确认劳保刷卡(ds, 210m, 0m, "SW01", "02", "admin", out string v_核算部门, out string v_核算部门名称);
         Assert.Equal("02", v_核算部门);
         Assert.Equal("机电二队", v_核算部门名称);
         Assert.StartsWith("LBSK", t.Rows[0]["单据编号"].ToString());
@@ -78,7 +99,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         Assert.Equal(5m, D(ds2.申请凭证.Rows[1]["可领数量"]));
 
         // 显示后已变化的列表被拒绝，不写任何单据。
-        Exception ex = Assert.ThrowsAny<Exception>(() => da.fn确认劳保刷卡(ds, 200m, 0m, "SW01", "02", "admin", out v_核算部门, out v_核算部门名称));
+        Exception ex = Assert.ThrowsAny<Exception>(() => da.fn确认劳保刷卡(ds, 210m, 0m, "SW01", "02", "admin", out v_核算部门, out v_核算部门名称));
         Assert.Contains("数据已在其他地方修改", ex.Message);
         Assert.Equal(2, Q("SELECT ID FROM 材料单据 WHERE 职工编码 = 'SW01'").Rows.Count);
 
@@ -94,8 +115,8 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
     public void 劳保刷卡_超出结存或余额时整单回滚()
     {
         fn职工("SW02", "SWB", "01", "GZ01");
-        X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('SW02', 50)");
-        X("INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES ('SW02', 'M002', 1)");
+        fn结存("SW02", 50m);
+        fn结存("SW02", "M002", 1m);
         da劳保刷卡 da = new da劳保刷卡();
         Data劳保刷卡_申请凭证 ds = new Data劳保刷卡_申请凭证();
         da.fn查询劳保待领物资列表(ds, "SW02", out decimal v_占用, out decimal v_账户);
@@ -117,7 +138,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
     {
         fn部门("0201", "机电二队一班", "JDEDYB", 2, "02", 0);
         fn职工("SW03", "SWC", "0201", "GZ01");
-        X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('SW03', 100)");
+        fn结存("SW03", 100m);
         da劳保刷卡 da = new da劳保刷卡();
         Data劳保刷卡_申请凭证 ds = new Data劳保刷卡_申请凭证();
         da.fn查询劳保待领物资列表(ds, "SW03", out decimal v_占用, out decimal v_账户);
@@ -133,15 +154,14 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
     {
         fn部门("S4", "台账测试部", "TZCSB", 1, "", 1);
         fn职工("SW04", "SWD", "S4", "GZ01");
-        X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 充值周期所属日期, 金额, 结存金额, 出入类型, 操作员, 操作时间) VALUES ('10', 'SW04', 'GZ01', '2024-03-01', 100, 100, 1, 'admin', '2024-03-05 10:00:00')");
-        X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 充值周期所属日期, 金额, 结存金额, 出入类型, 操作员, 操作时间) VALUES ('20', 'SW04', 'GZ01', '2024-04-01', 30, 70, 2, 'admin', '2024-04-10 15:00:00')");
-        X("INSERT INTO 材料单据 (单据编号, 部门编码, 职工编码, 费用编码, 计划数量, 计划单价, 计划金额, 料单状态, 记帐标志, 数据来源, 是否限量, 录入人, 录入时间) VALUES ('T4-1', 'S4', 'SW04', 'M002', 2, 120, 240, 4, 1, '劳保刷卡', 1, 'admin', '2024-04-10 15:00:00')");
-        X("INSERT INTO 材料单据 (单据编号, 部门编码, 职工编码, 费用编码, 计划数量, 计划单价, 计划金额, 料单状态, 记帐标志, 数据来源, 是否限量, 录入人, 录入时间) VALUES ('T4-2', 'S4', 'SW04', 'M002', 1, 120, 120, 3, 0, '劳保刷卡', 1, 'admin', '2024-04-12 09:00:00')");
-        object v_单据ID = f.Db.GetScalarBySql("SELECT ID FROM 材料单据 WHERE 单据编号 = 'T4-1'");
-        X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 充值周期所属日期, 数量, 结存数量, 出入类型, 操作员, 操作时间) VALUES ('10', 'SW04', 'GZ01', 'M002', 1, '2024-03-01', 5, 5, 1, 'admin', '2024-03-05 10:00:00')");
-        X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 数量, 结存数量, 出入类型, 操作员, 操作时间, 材料单据_ID) VALUES ('20', 'SW04', 'GZ01', 'M002', 1, 2, 3, 2, 'admin', '2024-04-10 15:00:00', " + v_单据ID + ")");
-        X("INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES ('SW04', 'M002', 3)");
-        X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('SW04', 70)");
+        fn台账("SW04", null, 1, 100, "2024-03-05 10:00:00");
+        fn台账("SW04", null, 2, 30, "2024-04-10 15:00:00");
+        object v_单据ID = fn单据("T4-1", "S4", "SW04", "M002", 2, 240, 4, "2024-04-10 15:00:00");
+        fn单据("T4-2", "S4", "SW04", "M002", 1, 120, 3, "2024-04-12 09:00:00");
+        fn台账("SW04", "M002", 1, 5, "2024-03-05 10:00:00");
+        fn台账("SW04", "M002", 2, 2, "2024-04-10 15:00:00", v_单据ID);
+        fn结存("SW04", "M002", 3m);
+        fn结存("SW04", 70m);
         da劳保刷卡 da = new da劳保刷卡();
         DateTime d0 = DateTime.MinValue;
 
@@ -202,8 +222,8 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         fn部门("S6", "结余测试部", "JYCSB", 1, "", 1);
         fn工种("GZ06", "W6GZ");
         fn职工("SW06", "SWF", "S6", "GZ06");
-        X("INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES ('SW06', 'M001', 2)");
-        X("INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES ('SW06', 'M003', 4.5)");
+        fn结存("SW06", "M001", 2m);
+        fn结存("SW06", "M003", 4.5m);
         da劳保物资结余 da = new da劳保物资结余();
         Data劳保物资结余 ds = new Data劳保物资结余();
         da.fn根据部门查询(ds, "S6");
@@ -237,7 +257,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         fn工种("GZ07", "W7GZ");
         fn职工("SW07", "SWG", "S7", "GZ07");
         fn职工("SW71", "SWGB", "S7", "GZ07");
-        X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('SW07', 88.45)");
+        fn结存("SW07", 88.45m);
         da劳保金额结余 da = new da劳保金额结余();
         Data劳保金额结余 ds = new Data劳保金额结余();
         da.fn根据部门查询(ds, "S7");
@@ -347,11 +367,11 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
     public void 劳保金额台账_期初明细合计()
     {
         fn职工("SW10", "SWJ", "01", "GZ01");
-        X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('SW10', 130)");
-        X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 充值周期所属日期, 金额, 结存金额, 出入类型, 操作员, 操作时间) VALUES ('10', 'SW10', 'GZ01', '2024-01-01', 100, 100, 1, 'admin', '2024-01-02')");
-        X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 充值周期所属日期, 金额, 结存金额, 出入类型, 操作员, 操作时间) VALUES ('10', 'SW10', 'GZ01', '2024-02-01', 100, 200, 1, 'admin', '2024-02-02')");
-        X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 金额, 结存金额, 出入类型, 操作员, 操作时间) VALUES ('20', 'SW10', 'GZ01', 70, 130, 2, 'admin', '2024-02-29 18:00:00')");
-        X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 金额, 结存金额, 出入类型, 操作员, 操作时间) VALUES ('20', 'SW10', 'GZ01', 5, 125, 2, 'admin', '2024-03-01')");
+        fn结存("SW10", 130m);
+        fn台账("SW10", null, 1, 100, "2024-01-02");
+        fn台账("SW10", null, 1, 100, "2024-02-02");
+        fn台账("SW10", null, 2, 70, "2024-02-29 18:00:00");
+        fn台账("SW10", null, 2, 5, "2024-03-01");
         da劳保金额台账 da = new da劳保金额台账();
         DataSet ds = new DataSet();
         da.fn查询劳保金额台账(ds, "SW10", new DateTime(2024, 2, 1), new DateTime(2024, 2, 29));
@@ -371,12 +391,11 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
     public void 劳保物资台账_期初明细合计()
     {
         fn职工("SW11", "SWK", "01", "GZ01");
-        X("INSERT INTO 材料单据 (单据编号, 部门编码, 职工编码, 费用编码, 计划数量, 料单状态, 记帐标志, 数据来源, 是否限量) VALUES ('T11-1', '02', 'SW11', 'M001', 1, 4, 1, '劳保刷卡', 1)");
-        object v_单据ID = f.Db.GetScalarBySql("SELECT ID FROM 材料单据 WHERE 单据编号 = 'T11-1'");
-        X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 充值周期所属日期, 数量, 结存数量, 出入类型, 操作员, 操作时间) VALUES ('10', 'SW11', 'GZ01', 'M001', 1, '2024-01-01', 2, 2, 1, 'admin', '2024-01-02')");
-        X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 充值周期所属日期, 数量, 结存数量, 出入类型, 操作员, 操作时间) VALUES ('10', 'SW11', 'GZ01', 'M001', 1, '2024-07-01', 2, 4, 1, 'admin', '2024-07-02')");
-        X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 数量, 结存数量, 出入类型, 操作员, 操作时间, 材料单据_ID) VALUES ('20', 'SW11', 'GZ01', 'M001', 1, 1, 3, 2, 'admin', '2024-08-01', " + v_单据ID + ")");
-        X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 数量, 结存数量, 出入类型, 操作员, 操作时间) VALUES ('10', 'SW11', 'GZ01', 'M002', 1, 9, 9, 1, 'admin', '2024-07-02')");
+        object v_单据ID = fn单据("T11-1", "02", "SW11", "M001", 1, 25, 4, "2024-08-01");
+        fn台账("SW11", "M001", 1, 2, "2024-01-02");
+        fn台账("SW11", "M001", 1, 2, "2024-07-02");
+        fn台账("SW11", "M001", 2, 1, "2024-08-01", v_单据ID);
+        fn台账("SW11", "M002", 1, 9, "2024-07-02");
         da劳保物资台账 da = new da劳保物资台账();
         DataSet ds = new DataSet();
         da.fnLBB劳保物资台账(ds, "SW11", "M001", new DateTime(2024, 7, 1), new DateTime(2024, 12, 31));
@@ -396,13 +415,12 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         X("INSERT INTO config (参数, 参数值) VALUES ('矿级核算部门级别', '1')");
         fn职工("SW12", "SWL", "01", "GZ01");
         fn职工("SW13", "SWM", "02", "GZ01");
-        string v_插入 = "INSERT INTO 材料单据 (单据编号, 部门编码, 职工编码, 费用编码, 计划数量, 计划金额, 实际数量, 实际金额, 料单状态, 记帐标志, 数据来源, 发放日期) VALUES ";
-        X(v_插入 + "('T12-1', '01', 'SW12', 'M001', 2, 50, 2, 50, 4, 1, '劳保刷卡', '2024-05-03')");
-        X(v_插入 + "('T12-2', '01', 'SW12', 'M001', 1, 25, 1, 25, 4, 1, '劳保刷卡', '2024-05-31 16:00:00')");
-        X(v_插入 + "('T12-3', '01', 'SW12', 'M002', 1, 120, 1, 120, 4, 1, '劳保刷卡', '2024-05-10')");
-        X(v_插入 + "('T12-4', '02', 'SW13', 'M001', 4, 100, 4, 100, 4, 1, '劳保刷卡', '2024-05-10')");
-        X(v_插入 + "('T12-5', '01', 'SW12', 'M001', 9, 225, NULL, NULL, 3, 0, '劳保刷卡', NULL)");
-        X(v_插入 + "('T12-6', '01', 'SW12', 'M001', 5, 125, 5, 125, 4, 1, '劳保刷卡', '2024-06-01')");
+        fn单据("T12-1", "01", "SW12", "M001", 2, 50, 4, "2024-05-03");
+        fn单据("T12-2", "01", "SW12", "M001", 1, 25, 4, "2024-05-31 16:00:00");
+        fn单据("T12-3", "01", "SW12", "M002", 1, 120, 4, "2024-05-10");
+        fn单据("T12-4", "02", "SW13", "M001", 4, 100, 4, "2024-05-10");
+        fn单据("T12-5", "01", "SW12", "M001", 9, 225, 3, "2024-05-10");
+        fn单据("T12-6", "01", "SW12", "M001", 5, 125, 4, "2024-06-01");
         da劳保物资消耗综合查询 da = new da劳保物资消耗综合查询();
 
         DataSet ds = new DataSet();

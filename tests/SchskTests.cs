@@ -67,6 +67,11 @@ END");
         return f.Db.GetDataSetBySql("SELECT * FROM 部门明细 WHERE " + v_条件 + " ORDER BY ID", "明细").Tables[0].Rows.Cast<DataRow>().ToArray();
     }
 
+    private static void fn拒绝(Action v_调用, string v_原因)
+    {
+        Assert.Contains(v_原因, Assert.ThrowsAny<Exception>(v_调用).Message);
+    }
+
     private static decimal D(object v) => v == null || v == DBNull.Value ? 0m : Convert.ToDecimal(v);
 
     [Fact]
@@ -171,11 +176,11 @@ END");
     [Fact]
     public void 市场化消耗明细与刷卡汇总_只计本部门以外核算级别的分录()
     {
-        // 0301（级别 2）2031-03：与本部门外的分录级别 1、0，计入；0301 内部（级别 2）不计。
+        // 0301（级别 2）2031-03：跨出本部门的分录（级别 1、0）计入；0301 内部的分录（级别 2）不计。
         f.Db.ExecuteSql(@"INSERT INTO 费用预警 (科目编码, 部门编码, 年, 月, 计划金额, 预警比例) VALUES ('2101', '0301', 2031, 3, 1000, 0.8)
 INSERT INTO 部门明细 (ID, 年, 月, 日期, 部门编码, 单据编号, 科目编码, 级别, 摘要, 金额, 来源, 派生) VALUES (9001, 2031, 3, '2031-03-05', '0301', 'XH-1', '2101', 1, '修车', 300, '市场化刷卡', 0)
 INSERT INTO 部门明细 (ID, 年, 月, 日期, 部门编码, 单据编号, 科目编码, 级别, 摘要, 金额, 来源, 派生) VALUES (9002, 2031, 3, '2031-03-20', '030101', 'XH-2', '2101', 0, '修泵', 50, '市场化刷卡', 0)
-INSERT INTO 部门明细 (ID, 年, 月, 日期, 部门编码, 单据编号, 科目编码, 级别, 摘要, 金额, 来源, 派生) VALUES (9003, 2031, 3, '2031-03-21', '030101', 'XH-3', '2101', 2, '内部', 70, '市场化刷卡', 0)
+INSERT INTO 部门明细 (ID, 年, 月, 日期, 部门编码, 单据编号, 科目编码, 级别, 摘要, 金额, 来源, 派生) VALUES (9003, 2031, 3, '2031-03-21', '0301', 'XH-3', '2101', 2, '内部', 70, '市场化刷卡', 0)
 INSERT INTO 部门明细 (ID, 年, 月, 日期, 部门编码, 单据编号, 科目编码, 级别, 摘要, 金额, 来源, 派生) VALUES (9004, 2031, 4, '2031-04-01', '0301', 'XH-4', '2101', 1, '下月', 20, '市场化刷卡', 0)");
         var da = new da市场化刷卡();
         Assert.False(da.fn查询参数_触摸屏市场化刷卡是否打印凭证());
@@ -252,11 +257,11 @@ INSERT INTO YG市场化_结算申请单 (年, 月, 单据日期, 单据编号, �
     public void 市场化确认结算_拒绝_不写分录()
     {
         var da = new da市场化刷卡();
-        Assert.ThrowsAny<Exception>(() => da.fn市场化确认结算(2032, 8, "0301", "2103", 10m, 0, "", "", "admin"));   // 两个对方部门，须链式选定
-        Assert.ThrowsAny<Exception>(() => da.fn市场化确认结算(2032, 8, "0301", "2101", 10m, 1, "", "", "admin"));   // 链式未选对方部门
-        Assert.ThrowsAny<Exception>(() => da.fn市场化确认结算(2032, 8, "0301", "2101", 10m, 1, "0301", "", "admin")); // 与本部门无核算关系
-        Assert.ThrowsAny<Exception>(() => da.fn市场化确认结算(2032, 8, "0301", "2102", 10m, 0, "", "", "admin"));   // 审批刷卡科目
-        Assert.ThrowsAny<Exception>(() => da.fn市场化确认结算(2032, 8, "0301", "2101", 0m, 0, "", "", "admin"));    // 金额为 0
+        fn拒绝(() => da.fn市场化确认结算(2032, 8, "0301", "2103", 10m, 0, "", "", "admin"), "没有唯一的对方部门");
+        fn拒绝(() => da.fn市场化确认结算(2032, 8, "0301", "2101", 10m, 1, "", "", "admin"), "须选定对方部门");
+        fn拒绝(() => da.fn市场化确认结算(2032, 8, "0301", "2101", 10m, 1, "0301", "", "admin"), "没有核算关系");  // 同一部门
+        fn拒绝(() => da.fn市场化确认结算(2032, 8, "0301", "2102", 10m, 0, "", "", "admin"), "不允许直接刷卡");
+        fn拒绝(() => da.fn市场化确认结算(2032, 8, "0301", "2101", 0m, 0, "", "", "admin"), "必须大于0");
         Assert.Empty(fn部门明细("年 = 2032 AND 月 = 8"));
     }
 
@@ -270,7 +275,7 @@ INSERT INTO YG市场化_结算申请单 (年, 月, 单据日期, 单据编号, �
         string v_组 = 号("YG-E1") + "," + 号("YG-E2");
         var da = new da市场化刷卡();
 
-        Assert.ThrowsAny<Exception>(() => da.fn市场化确认单据(v_组 + "," + 号("YG-E3"), 2032, 6, "0302", "2102", "admin")); // 他部门的单据
+        fn拒绝(() => da.fn市场化确认单据(v_组 + "," + 号("YG-E3"), 2032, 6, "0302", "2102", "admin"), "不属于该部门");
         Assert.Empty(fn部门明细("年 = 2032 AND 月 = 6"));
 
         DataTable t = da.fn市场化确认单据(v_组, 2032, 6, "0302", "2102", "admin").Tables[0];
@@ -286,7 +291,7 @@ INSERT INTO YG市场化_结算申请单 (年, 月, 单据日期, 单据编号, �
         Assert.True(Convert.ToBoolean(yg.Rows[0]["是否已刷卡"]) && Convert.ToBoolean(yg.Rows[1]["是否已结算"]));
         Assert.Empty(da.fn查询市场化刷卡明细("0302", 2032, 6, "2102").Tables[0].Rows);
 
-        Assert.ThrowsAny<Exception>(() => da.fn市场化确认单据(号("YG-E1"), 2032, 6, "0302", "2102", "admin")); // 已结算
+        fn拒绝(() => da.fn市场化确认单据(号("YG-E1"), 2032, 6, "0302", "2102", "admin"), "已经结算");
         Assert.Equal(4, fn部门明细("年 = 2032 AND 月 = 6").Length);
     }
 

@@ -121,10 +121,10 @@ namespace SqlServerStandIn
                 case StringLiteral s:
                     var text = s.Value;
                     if (Values.TryDate(text, out var d)) text = d.ToString(Values.DateFormat, System.Globalization.CultureInfo.InvariantCulture);
-                    return "'" + text.Replace("'", "''") + "'";
+                    return "('" + text.Replace("'", "''") + "' COLLATE TSQL)";
                 case SchemaObjectName n:
                     var b = n.BaseIdentifier;
-                    return b.Value.StartsWith("#") ? Quote(b.Value) : Text(b);
+                    return " " + (b.Value.StartsWith("#") ? Quote(b.Value) : Text(b));
                 case NamedTableReference t:
                     return Sql(t.SchemaObject) + (t.Alias != null ? " AS " + Text(t.Alias) : "");
                 case BinaryExpression be when be.BinaryExpressionType == BinaryExpressionType.Add:
@@ -139,6 +139,8 @@ namespace SqlServerStandIn
                     return "tsql_right(" + Join(rf.Parameters) + ")";
                 case FunctionCall fc:
                     return Function(fc);
+                case BinaryQueryExpression bq when bq.OrderByClause != null:
+                    return Emit(bq, bq.FirstTokenIndex, bq.LastTokenIndex, c => c == bq.OrderByClause ? UnionOrderBy(bq) : null);
                 case SelectScalarExpression se when se.ColumnName != null && se.ColumnName.FirstTokenIndex < se.Expression.FirstTokenIndex:
                     return Sql(se.Expression) + " AS " + Text(se.ColumnName);
                 case SelectSetVariable sv:
@@ -159,6 +161,22 @@ namespace SqlServerStandIn
                 default:
                     return Emit(f);
             }
+        }
+
+        /// <summary>ORDER BY of a UNION: a column named as in the first SELECT is ordered by its position, as SQL Server does.</summary>
+        string UnionOrderBy(BinaryQueryExpression bq)
+        {
+            QueryExpression first = bq;
+            while (first is BinaryQueryExpression b) first = b.FirstQueryExpression;
+            while (first is QueryParenthesisExpression p) first = p.QueryExpression;
+            var names = ((QuerySpecification)first).SelectElements.Select(e => e is SelectScalarExpression se
+                ? se.ColumnName?.Value ?? (se.Expression as ColumnReferenceExpression)?.MultiPartIdentifier.Identifiers.Last().Value : null).ToList();
+            return "ORDER BY " + string.Join(", ", bq.OrderByClause.OrderByElements.Select(o =>
+            {
+                int i = o.Expression is ColumnReferenceExpression c
+                    ? names.FindIndex(n => n != null && n.Equals(c.MultiPartIdentifier.Identifiers.Last().Value, StringComparison.OrdinalIgnoreCase)) : -1;
+                return (i >= 0 ? (i + 1).ToString() : Sql(o.Expression)) + (o.SortOrder == SortOrder.Descending ? " DESC" : "");
+            }));
         }
 
         string Function(FunctionCall fc)
@@ -257,7 +275,7 @@ namespace SqlServerStandIn
                 }
                 var def = c.DefaultConstraint ?? c.Constraints.OfType<DefaultConstraintDefinition>().FirstOrDefault();
                 if (def != null) sb.Append(" DEFAULT (" + Sql(def.Expression) + ")");
-                if (clr == typeof(string)) sb.Append(" COLLATE NOCASE");
+                if (clr == typeof(string)) sb.Append(" COLLATE TSQL");
                 parts.Add(sb.ToString());
             }
             foreach (var k in ct.Definition.TableConstraints.OfType<UniqueConstraintDefinition>())

@@ -247,9 +247,30 @@ namespace SqlServerStandIn
 
         static object Arg(object[] a, int i) => i < a.Length && !(a[i] is DBNull) ? a[i] : null;
 
-        /// <summary>Registers the SQL Server functions on a SQLite connection.</summary>
+        static readonly System.Text.Encoding s_gb = GetGb();
+
+        static System.Text.Encoding GetGb()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+            return System.Text.Encoding.GetEncoding(936);
+        }
+
+        /// <summary>SQL Server's Chinese_PRC_CI collation: case-insensitive, trailing spaces ignored, Chinese in GB2312 (pinyin) order.</summary>
+        internal static int Collate(string a, string b)
+        {
+            a = a.TrimEnd(' ').ToUpperInvariant();
+            b = b.TrimEnd(' ').ToUpperInvariant();
+            var x = s_gb.GetBytes(a);
+            var y = s_gb.GetBytes(b);
+            for (int i = 0; i < x.Length && i < y.Length; i++)
+                if (x[i] != y[i]) return x[i] < y[i] ? -1 : 1;
+            return x.Length != y.Length ? x.Length.CompareTo(y.Length) : string.CompareOrdinal(a, b);
+        }
+
+        /// <summary>Registers the SQL Server functions and collation on a SQLite connection.</summary>
         internal static void Register(SqliteConnection c)
         {
+            c.CreateCollation("TSQL", Collate);
             c.CreateFunction("tsql_add", (object[] a) => Add(Arg(a, 0), Arg(a, 1)), true);
             c.CreateFunction("tsql_getdate", (object[] a) => (object)DateTime.Now.ToString(DateFormat, Inv), false);
             c.CreateFunction("tsql_year", (object[] a) => (object)AsDate(Arg(a, 0))?.Year, true);
