@@ -215,7 +215,7 @@ namespace Pub.DataAccessBase
 
         private static string fn参数名(string v_名称)
         {
-            string v_名 = (v_名称 ?? "").Trim();
+            string v_名 = v_名称 ?? "";
             return v_名.StartsWith("@") ? v_名 : "@" + v_名;
         }
 
