@@ -2,6 +2,7 @@
 -- 部门明细: an entry with 派生=0 is the department's own charge (expense); its mirrored
 -- counter-entry (派生=1) is the other department's receipt (income).
 -- 材料单据: material cost is 实际金额, dated by 申请日期; a month is its 月结期间 row.
+-- 职工日资: a month is the calendar month of 日期.
 GO
 CREATE PROCEDURE dbo.sp_DPM_材料查询_领导查询_按部门
     @当前日期 datetime,

@@ -24,7 +24,7 @@ BEGIN
      WHERE 职工编码 = @职工编码 AND 数据来源 = '劳保刷卡' AND 料单状态 = 3
      GROUP BY 费用编码, ISNULL(是否限量, 0)
 
-    SELECT 仓库编码 = ISNULL(WL.仓库, ''), 材料编码 = WL.材料编码, WL.材料名称, WL.规格, 单位 = WL.库存单位,
+    SELECT 仓库编码 = ISNULL(WL.仓库, ''), WL.材料编码, WL.材料名称, WL.规格, 单位 = WL.库存单位,
            单价 = CONVERT(decimal(18,2), ISNULL(WL.计划价格, 0)), 类型 = '限量', 是否限量 = CONVERT(bit, 1),
            结存数量 = CONVERT(decimal(18,4), JC.结存数量),
            占用数量 = CONVERT(decimal(18,4), ISNULL(ZY.数量, 0)),

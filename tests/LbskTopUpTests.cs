@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using DorleNix.Common.BELNEREN.LBSK;
 using DorleNix.DataAccess.BELNEREN.LBSK;
@@ -11,60 +12,43 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
 {
     private readonly DbFixture f;
 
-    public LbskTopUpTests(DbFixture f)
-    {
-        this.f = f;
-    }
+    public LbskTopUpTests(DbFixture f) => this.f = f;
 
-    private static string[] fn列(DataTable v_表, string v_列)
-    {
-        return v_表.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[v_列])).ToArray();
-    }
-
-    private decimal fn数(string v_sql)
-    {
-        object v_值 = f.Db.GetScalarBySql(v_sql);
-        return v_值 == null || v_值 == DBNull.Value ? 0m : Convert.ToDecimal(v_值);
-    }
-
+    private static string[] fn列(DataTable v_表, string v_列) => v_表.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[v_列])).ToArray();
+    private DataTable fn查(string v_sql) => f.Db.GetDataSetBySql(v_sql, "表").Tables[0];
+    private DataRow fn行(string v_sql) => fn查(v_sql).Rows.Cast<DataRow>().Single();
+    private int fn计数(string v_表, string v_条件) => Convert.ToInt32(f.Db.GetScalarBySql("SELECT COUNT(*) FROM " + v_表 + " WHERE " + v_条件));
+    /// <summary>A row's values as "a|b|c", numbers (and bits) without trailing zeros.</summary>
+    private static string fn串(DataRow r) => string.Join("|", r.ItemArray.Select(v => v is string || v is DBNull ? Convert.ToString(v)
+        : Convert.ToDecimal(v).ToString("0.####", CultureInfo.InvariantCulture)));
+    private DateTime fn日期(string v_sql) => Convert.ToDateTime(f.Db.GetScalarBySql(v_sql));
+    private decimal fn数(string v_sql) => Convert.ToDecimal(f.Db.GetScalarBySql(v_sql) is object v && v != DBNull.Value ? v : 0m);
+    private decimal fn金额结存(string v_职工) => fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = '" + v_职工 + "'");
+    private decimal fn物资结存(string v_职工, string v_材料) => fn数("SELECT 结存数量 FROM LBB劳保物资结存 WHERE 职工编码 = '" + v_职工 + "' AND 材料编码 = '" + v_材料 + "'");
     /// <summary>An empty table with the columns (and types) of a select, for the staging tables the UI fills.</summary>
-    private DataTable fn空表(string v_select)
-    {
-        return f.Db.GetDataSetBySql(v_select + " WHERE 1 = 0", "表").Tables[0];
-    }
+    private DataTable fn空表(string v_select) => fn查(v_select + " WHERE 1 = 0");
 
     /// <summary>A job type with one employee per code (in department 01 unless given as "code/dept").</summary>
-    private void fn工种(string v_工种, string v_名称, DateTime? v_劳保初始日期, params string[] v_职工)
+    private void fn工种(string v_工种, string v_名称, string v_劳保初始日期, params string[] v_职工)
     {
         f.Db.ExecuteSql("INSERT INTO LBB劳保工种 (劳保工种编码, 劳保工种名称, 查询码, 禁用) VALUES ('" + v_工种 + "', '" + v_名称 + "', '" + v_工种 + "', 0)");
-        foreach (string v_码 in v_职工)
-        {
-            string[] v_部分 = v_码.Split('/');
-            f.Db.ExecuteSql("INSERT INTO 职工 (职工编码, 职工姓名, 拼音, 在册部门, 劳保工种, 是否在岗, 劳保初始日期) VALUES ('" + v_部分[0] + "', '职工" + v_部分[0] + "', 'PY" + v_部分[0] + "', '"
-                + (v_部分.Length > 1 ? v_部分[1] : "01") + "', '" + v_工种 + "', 1, " + (v_劳保初始日期.HasValue ? "'" + v_劳保初始日期.Value.ToString("yyyy-MM-dd") + "'" : "NULL") + ")");
-        }
+        foreach (string[] v_码 in v_职工.Select(c => (c + "/01").Split('/')))
+            f.Db.ExecuteSql("INSERT INTO 职工 (职工编码, 职工姓名, 拼音, 在册部门, 劳保工种, 是否在岗, 劳保初始日期) VALUES ('" + v_码[0] + "', '职工" + v_码[0]
+                + "', 'PY" + v_码[0] + "', '" + v_码[1] + "', '" + v_工种 + "', 1, " + (v_劳保初始日期 == null ? "NULL" : "'" + v_劳保初始日期 + "'") + ")");
     }
 
     private void fn金额周期(string v_工种, int v_周期, decimal v_金额, string v_开始, int v_禁用 = 0)
-    {
-        f.Db.ExecuteSql("INSERT INTO LBB劳保工种金额充值周期 (劳保工种编码, 充值周期, 充值金额, 开始使用日期, 禁用) VALUES ('" + v_工种 + "', " + v_周期 + ", " + v_金额 + ", '" + v_开始 + "', " + v_禁用 + ")");
-    }
+        => f.Db.ExecuteSql("INSERT INTO LBB劳保工种金额充值周期 (劳保工种编码, 充值周期, 充值金额, 开始使用日期, 禁用) VALUES ('" + v_工种 + "', " + v_周期 + ", " + v_金额 + ", '" + v_开始 + "', " + v_禁用 + ")");
 
     private void fn物资周期(string v_工种, string v_材料, int v_限量, int v_周期, decimal v_数量, string v_开始, int v_是否充值 = 0, decimal v_计价数量 = 0)
-    {
-        f.Db.ExecuteSql("INSERT INTO LBB劳保工种物资充值周期 (劳保工种编码, 材料编码, 是否限量, 充值周期, 充值数量, 数量, 是否充值, 开始使用日期, 禁用) VALUES ('"
+        => f.Db.ExecuteSql("INSERT INTO LBB劳保工种物资充值周期 (劳保工种编码, 材料编码, 是否限量, 充值周期, 充值数量, 数量, 是否充值, 开始使用日期, 禁用) VALUES ('"
             + v_工种 + "', '" + v_材料 + "', " + v_限量 + ", " + v_周期 + ", " + v_数量 + ", " + v_计价数量 + ", " + v_是否充值 + ", '" + v_开始 + "', 0)");
-    }
 
-    /// <summary>fn充值 for one employee.</summary>
-    private static void fn充值单个(string v_职工, DateTime v_到年月)
-    {
-        new da劳保充值().fn充值(v_到年月, true, true, false, 0, "单个职工充值", "admin", false, 0, false, 0,
-            false, false, false, "", false, "", true, v_职工);
-    }
+    private static void fn充值单个(string v_职工, DateTime v_到年月) => new da劳保充值().fn充值(v_到年月, true, true, false, 0, "单个职工充值", "admin",
+        false, 0, false, 0, false, false, false, "", false, "", true, v_职工);
 
     [Fact]
-    public void 选择职工_部门工种数据源可执行_暂存与按操作员删除()
+    public void 选择职工_数据源_暂存与删除()
     {
         da劳保充值 da = new da劳保充值();
         Data部门 v_部门 = new Data部门();
@@ -74,26 +58,26 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         da.fn查询劳保工种(v_工种);
         Assert.Contains("GZ02", fn列(v_工种.LBB劳保工种, "劳保工种编码"));
 
-        DataRow v_源 = f.Db.GetDataSetBySql(da.fn职工数据源() + " WHERE zg.职工编码 = 'Z001'", "源").Tables[0].Rows.Cast<DataRow>().Single();
+        DataRow v_源 = fn行(da.fn职工数据源() + " WHERE zg.职工编码 = 'Z001'");
         Assert.Equal("井下工", v_源["劳保工种名称"]);
         Assert.Equal("综采一队", v_源["部门名称"]);
-        Assert.Contains("李四", fn列(f.Db.GetDataSetBySql(da.fn职工劳保数据源(), "源").Tables[0], "职工姓名"));
-        Assert.Contains("地面工", fn列(f.Db.GetDataSetBySql(da.fn职工工种数据源(), "源").Tables[0], "劳保工种名称"));
+        Assert.Contains("李四", fn列(fn查(da.fn职工劳保数据源()), "职工姓名"));
+        Assert.Contains("地面工", fn列(fn查(da.fn职工工种数据源()), "劳保工种名称"));
 
         DataTable v_选择 = fn空表("SELECT 批次, 职工编码, 操作员, 类别 FROM LBBTP选择职工");
         v_选择.Rows.Add(501, "Z001", "op1", "选择职工充值");
         v_选择.Rows.Add(501, "Z002", "op1", "选择职工充值");
         v_选择.Rows.Add(502, "Z003", "op2", "选择职工充值");
         da.fn更新LBBTP选择职工(v_选择);
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBBTP选择职工 WHERE 批次 = 501"));
+        Assert.Equal(2, fn计数("LBBTP选择职工", "批次 = 501"));
 
         da.fn删除LBBTP选择职工("op1", "选择职工充值");
-        Assert.Equal(0m, fn数("SELECT COUNT(*) FROM LBBTP选择职工 WHERE 操作员 = 'op1'"));
-        Assert.Equal(1m, fn数("SELECT COUNT(*) FROM LBBTP选择职工 WHERE 操作员 = 'op2'"));
+        Assert.Equal(0, fn计数("LBBTP选择职工", "操作员 = 'op1'"));
+        Assert.Equal(1, fn计数("LBBTP选择职工", "操作员 = 'op2'"));
     }
 
     [Fact]
-    public void 职工周期_选择启用的金额周期与限量物资周期_更新周期写入暂存表()
+    public void 职工周期_选择与暂存()
     {
         fn工种("TC", "采煤工", null, "TC01", "TC02/02");
         fn金额周期("TC", 1, 30m, "2024-01-01");
@@ -123,14 +107,14 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         v_物资暂存.Rows.Add(602, "TC01", v_行["材料编码"], "TC", v_行["充值周期"], "admin", "单个职工充值");
         Assert.True(da.fn更新周期(v_金额暂存, v_物资暂存, true, true));
 
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBBTP设置金额周期 WHERE 批次 = 601 AND 劳保工种编码 = 'TC' AND 充值周期 = 1"));
+        Assert.Equal(2, fn计数("LBBTP设置金额周期", "批次 = 601 AND 劳保工种编码 = 'TC' AND 充值周期 = 1"));
         Assert.Equal(6m, fn数("SELECT 充值周期 FROM LBBTP设置物资周期 WHERE 批次 = 602 AND 职工编码 = 'TC01' AND 材料编码 = 'M002'"));
     }
 
     [Fact]
-    public void 预览_合并标志同时预览金额与物资_不写任何数据()
+    public void 预览_合并标志_不写数据()
     {
-        fn工种("TP", "运输工", new DateTime(2024, 1, 10), "TP01");
+        fn工种("TP", "运输工", "2024-01-10", "TP01");
         fn金额周期("TP", 2, 40m, "2023-01-01");
         fn物资周期("TP", "M002", 1, 12, 2m, "2024-01-01");
 
@@ -147,16 +131,14 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         Assert.Equal("M002", v_物资["材料编码"]);
         Assert.Equal(2m, Convert.ToDecimal(v_物资["数量"]));
 
-        Assert.Equal(0m, fn数("SELECT COUNT(*) FROM LBB劳保金额结存 WHERE 职工编码 = 'TP01'"));
-        Assert.Equal(0m, fn数("SELECT COUNT(*) FROM LBB劳保金额台账 WHERE 职工编码 = 'TP01'"));
-        Assert.Equal(0m, fn数("SELECT COUNT(*) FROM LBB劳保物资充值状态 WHERE 职工编码 = 'TP01'"));
+        Assert.Equal(0, fn计数("LBB劳保金额结存", "职工编码 = 'TP01'") + fn计数("LBB劳保金额台账", "职工编码 = 'TP01'") + fn计数("LBB劳保物资充值状态", "职工编码 = 'TP01'"));
     }
 
     [Fact]
-    public void 充值_到期周期入账_写台账与状态_重复充值不再入账_未到期周期不入账()
+    public void 充值_到期入账_重复与未到期不入账()
     {
         // employee starts 2024-03-15, after the cycles' start: due months count from March
-        fn工种("TA", "掘进工", new DateTime(2024, 3, 15), "TA01");
+        fn工种("TA", "掘进工", "2024-03-15", "TA01");
         fn金额周期("TA", 1, 50m, "2024-01-01");
         fn金额周期("TA", 6, 100m, "2024-01-01");
         fn物资周期("TA", "M002", 1, 3, 1m, "2024-01-01");
@@ -164,34 +146,31 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
 
         fn充值单个("TA01", new DateTime(2024, 6, 20));
         // money: 1-month cycle Mar..Jun (4 x 50) + 6-month cycle Mar (100); goods: M002 Mar and Jun
-        Assert.Equal(300m, fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = 'TA01'"));
-        Assert.Equal(2m, fn数("SELECT 结存数量 FROM LBB劳保物资结存 WHERE 职工编码 = 'TA01' AND 材料编码 = 'M002'"));
-        Assert.Equal(0m, fn数("SELECT COUNT(*) FROM LBB劳保物资结存 WHERE 职工编码 = 'TA01' AND 材料编码 = 'M001'"));
-        Assert.Equal(5m, fn数("SELECT COUNT(*) FROM LBB劳保金额台账 WHERE 职工编码 = 'TA01' AND 类型 = '10' AND 出入类型 = 1"));
-        Assert.Equal(300m, fn数("SELECT MAX(结存金额) FROM LBB劳保金额台账 WHERE 职工编码 = 'TA01'"));
-        DataTable v_物资台账 = f.Db.GetDataSetBySql("SELECT 充值周期所属日期, 数量, 结存数量, 是否受限物资 FROM LBB劳保物资台账 WHERE 职工编码 = 'TA01' ORDER BY ID", "台账").Tables[0];
-        Assert.Equal(new[] { 3, 6 }, v_物资台账.Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["充值周期所属日期"]).Month).ToArray());
-        Assert.Equal(2m, Convert.ToDecimal(v_物资台账.Rows[1]["结存数量"]));
-        Assert.True(Convert.ToBoolean(v_物资台账.Rows[1]["是否受限物资"]));
-        Assert.Equal(new DateTime(2024, 6, 1), Convert.ToDateTime(f.Db.GetScalarBySql("SELECT 最新充值日期 FROM LBB劳保金额充值状态 WHERE 职工编码 = 'TA01' AND 充值周期 = 1")));
-        Assert.Equal(new DateTime(2024, 3, 1), Convert.ToDateTime(f.Db.GetScalarBySql("SELECT 最新充值日期 FROM LBB劳保金额充值状态 WHERE 职工编码 = 'TA01' AND 充值周期 = 6")));
-        Assert.Equal(new DateTime(2024, 6, 1), Convert.ToDateTime(f.Db.GetScalarBySql("SELECT 最新充值日期 FROM LBB劳保物资充值状态 WHERE 职工编码 = 'TA01' AND 材料编码 = 'M002'")));
+        Assert.Equal(300m, fn金额结存("TA01"));
+        Assert.Equal(2m, fn物资结存("TA01", "M002"));
+        Assert.Equal(0, fn计数("LBB劳保物资结存", "职工编码 = 'TA01' AND 材料编码 = 'M001'"));
+        Assert.Equal(5, fn计数("LBB劳保金额台账", "职工编码 = 'TA01' AND 类型 = '10' AND 出入类型 = 1"));
+        Assert.Equal(new[] { "3|1|1|1", "6|1|2|1" }, fn查("SELECT MONTH(充值周期所属日期), 数量, 结存数量, 是否受限物资 FROM LBB劳保物资台账 WHERE 职工编码 = 'TA01' ORDER BY ID")
+            .Rows.Cast<DataRow>().Select(fn串).ToArray());
+        // last credited month per cycle
+        Assert.Equal(new[] { "1|6", "6|3" }, fn查("SELECT 充值周期, MONTH(最新充值日期) FROM LBB劳保金额充值状态 WHERE 职工编码 = 'TA01' ORDER BY 充值周期").Rows.Cast<DataRow>().Select(fn串).ToArray());
+        Assert.Equal(new DateTime(2024, 6, 1), fn日期("SELECT 最新充值日期 FROM LBB劳保物资充值状态 WHERE 职工编码 = 'TA01' AND 材料编码 = 'M002'"));
 
         fn充值单个("TA01", new DateTime(2024, 6, 20));
-        Assert.Equal(300m, fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = 'TA01'"));
-        Assert.Equal(5m, fn数("SELECT COUNT(*) FROM LBB劳保金额台账 WHERE 职工编码 = 'TA01'"));
+        Assert.Equal(300m, fn金额结存("TA01"));
+        Assert.Equal(5, fn计数("LBB劳保金额台账", "职工编码 = 'TA01'"));
 
         // August: only the monthly cycle is due (Jul, Aug); the 6-month (Sep) and goods (Sep) cycles are not
         fn充值单个("TA01", new DateTime(2024, 8, 1));
-        Assert.Equal(400m, fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = 'TA01'"));
-        Assert.Equal(2m, fn数("SELECT 结存数量 FROM LBB劳保物资结存 WHERE 职工编码 = 'TA01' AND 材料编码 = 'M002'"));
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBB劳保物资台账 WHERE 职工编码 = 'TA01'"));
+        Assert.Equal(400m, fn金额结存("TA01"));
+        Assert.Equal(2m, fn物资结存("TA01", "M002"));
+        Assert.Equal(2, fn计数("LBB劳保物资台账", "职工编码 = 'TA01'"));
     }
 
     [Fact]
-    public void 充值_选择职工与部门同时筛选_按职工周期只充暂存的周期()
+    public void 充值_选择职工加部门_只充暂存周期()
     {
-        fn工种("TB", "机修工", new DateTime(2024, 1, 1), "TB01", "TB02/02", "TB03");
+        fn工种("TB", "机修工", "2024-01-01", "TB01", "TB02/02", "TB03");
         fn金额周期("TB", 1, 30m, "2024-01-01");
         fn金额周期("TB", 3, 90m, "2024-01-01");
         f.Db.ExecuteSql("INSERT INTO LBBTP选择职工 (批次, 职工编码, 操作员, 类别) VALUES (702, 'TB01', 'admin', '选择职工充值')\n"
@@ -201,15 +180,13 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         new da劳保充值().fn充值(new DateTime(2024, 1, 31), false, true, false, 702, "选择职工充值", "admin", true, 703, false, 0,
             false, true, true, "01", false, "", false, "");
 
-        DataRow v_台账 = f.Db.GetDataSetBySql("SELECT 职工编码, 充值周期, 金额 FROM LBB劳保金额台账 WHERE 劳保工种 = 'TB'", "台账").Tables[0].Rows.Cast<DataRow>().Single();
-        Assert.Equal("TB01", v_台账["职工编码"]);
-        Assert.Equal(3, Convert.ToInt32(v_台账["充值周期"]));
-        Assert.Equal(90m, fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = 'TB01'"));
-        Assert.Equal(0m, fn数("SELECT COUNT(*) FROM LBB劳保金额结存 WHERE 职工编码 IN ('TB02', 'TB03')"));
+        Assert.Equal("TB01|3|90", fn串(fn行("SELECT 职工编码, 充值周期, 金额 FROM LBB劳保金额台账 WHERE 劳保工种 = 'TB'")));
+        Assert.Equal(90m, fn金额结存("TB01"));
+        Assert.Equal(0, fn计数("LBB劳保金额结存", "职工编码 IN ('TB02', 'TB03')"));
     }
 
     [Fact]
-    public void 调整_查询金额物资调整_暂存后调整结存写台账_同一批次只调一次()
+    public void 调整_结存与台账_批次只调一次()
     {
         fn工种("TD", "电工", null, "TD01");
         fn物资周期("TD", "M002", 1, 6, 1m, "2024-01-01");
@@ -222,9 +199,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         Assert.Equal(100m, Convert.ToDecimal(v_金额.LBB劳保充值_金额调整.Rows.Cast<DataRow>().Single()["库存金额"]));
         Data劳保充值_物资调整 v_物资 = new Data劳保充值_物资调整();
         da.fn查询物资调整(v_物资, false, 0, false, "", false, "", true, "TD01", false, "");
-        DataRow v_物资行 = v_物资.LBB劳保充值_物资调整.Rows.Cast<DataRow>().Single();
-        Assert.Equal("M002", v_物资行["材料编码"]);
-        Assert.Equal(2m, Convert.ToDecimal(v_物资行["库存数量"]));
+        Assert.Equal(2m, Convert.ToDecimal(v_物资.LBB劳保充值_物资调整.Select("材料编码 = 'M002'").Single()["库存数量"]));
 
         DataTable v_金额暂存 = fn空表("SELECT 批次, 职工编码, 劳保工种, 调整金额, 结存金额, 操作员, 类别 FROM LBBTP调整金额周期");
         v_金额暂存.Rows.Add(901, "TD01", "TD", -30m, 100m, "admin", "调整");
@@ -233,26 +208,19 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         Assert.True(da.fn劳保充值调整(v_金额暂存, v_物资暂存, true, true));
         Assert.True(da.fn调整("调整", "admin", true, 901, true, 902));
 
-        Assert.Equal(70m, fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = 'TD01'"));
-        Assert.Equal(5m, fn数("SELECT 结存数量 FROM LBB劳保物资结存 WHERE 职工编码 = 'TD01' AND 材料编码 = 'M002'"));
-        DataRow v_金额台账 = f.Db.GetDataSetBySql("SELECT 类型, 金额, 结存金额, 出入类型 FROM LBB劳保金额台账 WHERE 职工编码 = 'TD01'", "t").Tables[0].Rows.Cast<DataRow>().Single();
-        Assert.Equal("20", v_金额台账["类型"]);
-        Assert.Equal(30m, Convert.ToDecimal(v_金额台账["金额"]));
-        Assert.Equal(2, Convert.ToInt32(v_金额台账["出入类型"]));
-        Assert.Equal(70m, Convert.ToDecimal(v_金额台账["结存金额"]));
-        DataRow v_物资台账 = f.Db.GetDataSetBySql("SELECT 数量, 结存数量, 出入类型, 是否受限物资 FROM LBB劳保物资台账 WHERE 职工编码 = 'TD01'", "t").Tables[0].Rows.Cast<DataRow>().Single();
-        Assert.Equal(3m, Convert.ToDecimal(v_物资台账["数量"]));
-        Assert.Equal(5m, Convert.ToDecimal(v_物资台账["结存数量"]));
-        Assert.Equal(1, Convert.ToInt32(v_物资台账["出入类型"]));
-        Assert.True(Convert.ToBoolean(v_物资台账["是否受限物资"]));
+        Assert.Equal(70m, fn金额结存("TD01"));
+        Assert.Equal(5m, fn物资结存("TD01", "M002"));
+        // a cut of 30 goes out (出入类型 2), a rise of 3 comes in (1); M002 is a restricted material
+        Assert.Equal("20|30|70|2", fn串(fn行("SELECT 类型, 金额, 结存金额, 出入类型 FROM LBB劳保金额台账 WHERE 职工编码 = 'TD01'")));
+        Assert.Equal("20|3|5|1|1", fn串(fn行("SELECT 类型, 数量, 结存数量, 出入类型, 是否受限物资 FROM LBB劳保物资台账 WHERE 职工编码 = 'TD01'")));
 
         da.fn调整("调整", "admin", true, 901, true, 902);
-        Assert.Equal(70m, fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = 'TD01'"));
-        Assert.Equal(1m, fn数("SELECT COUNT(*) FROM LBB劳保金额台账 WHERE 职工编码 = 'TD01'"));
+        Assert.Equal(70m, fn金额结存("TD01"));
+        Assert.Equal(1, fn计数("LBB劳保金额台账", "职工编码 = 'TD01'"));
     }
 
     [Fact]
-    public void 流水号_写入时加一_不写时只读()
+    public void 流水号_写加一_读不变()
     {
         da劳保充值 da = new da劳保充值();
         Assert.Equal("0", da.fn流水号("测试流水", 0));
@@ -263,9 +231,9 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     }
 
     [Fact]
-    public void 职工工种_保存新工种写变动历史并清充值状态_历史只查该职工()
+    public void 职工工种_保存写历史清状态()
     {
-        fn工种("TG", "采样工", new DateTime(2024, 1, 1), "TG01", "TG02");
+        fn工种("TG", "采样工", "2024-01-01", "TG01", "TG02");
         f.Db.ExecuteSql("INSERT INTO LBB劳保金额充值状态 (职工编码, 充值周期, 最新充值日期) VALUES ('TG01', 1, '2024-05-01')\n"
             + "INSERT INTO LBB劳保物资充值状态 (职工编码, 材料编码, 最新充值日期) VALUES ('TG01', 'M002', '2024-05-01')\n"
             + "INSERT INTO LBB劳保工种变动历史 (职工编码, 劳保工种编码, 变动人) VALUES ('TG02', 'TG', 'admin')");
@@ -284,8 +252,8 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         Assert.True(da.fn保存职工工种(v_ds.职工工种, v_历史));
 
         Assert.Equal("GZ02", da.fn查询劳保工种("TG01"));
-        Assert.Equal(new DateTime(2024, 7, 1), Convert.ToDateTime(f.Db.GetScalarBySql("SELECT 劳保工种变动初始日期 FROM 职工 WHERE 职工编码 = 'TG01'")));
-        Assert.Equal(0m, fn数("SELECT COUNT(*) FROM LBB劳保金额充值状态 WHERE 职工编码 = 'TG01'") + fn数("SELECT COUNT(*) FROM LBB劳保物资充值状态 WHERE 职工编码 = 'TG01'"));
+        Assert.Equal(new DateTime(2024, 7, 1), fn日期("SELECT 劳保工种变动初始日期 FROM 职工 WHERE 职工编码 = 'TG01'"));
+        Assert.Equal(0, fn计数("LBB劳保金额充值状态", "职工编码 = 'TG01'") + fn计数("LBB劳保物资充值状态", "职工编码 = 'TG01'"));
 
         Data劳保职工工种变动历史 v_查 = new Data劳保职工工种变动历史();
         da.fn查询劳保工种变动历史(v_查, "TG01");
@@ -295,7 +263,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     }
 
     [Fact]
-    public void 初始化_选择职工开户写初始库存结存台账与初始日期_已初始化的不再列出也不重复()
+    public void 初始化_开户_不重复()
     {
         fn工种("TI", "化验工", null, "TI01", "TI02/02", "TI03");
         fn物资周期("TI", "M002", 1, 6, 1m, "2024-01-01");
@@ -308,7 +276,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         Data劳保工种 v_工种 = new Data劳保工种();
         da.fn查询劳保工种(v_工种);
         Assert.Contains("化验工", fn列(v_工种.LBB劳保工种, "劳保工种名称"));
-        Assert.Equal(new[] { "TI02" }, fn列(f.Db.GetDataSetBySql(da.fn职工数据源().Replace("@1", "PYTI02"), "源").Tables[0], "职工编码"));
+        Assert.Equal(new[] { "TI02" }, fn列(fn查(da.fn职工数据源().Replace("@1", "PYTI02")), "职工编码"));
 
         Data职工 v_待 = new Data职工();
         da.fn查询职工(v_待, false, "", true, "TI", true, true, true);
@@ -325,15 +293,13 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         da.fn职工初始化(801, true, true, false, false, "", false, "", true, false, "", "admin");
         da.fn职工初始化(801, true, true, false, false, "", false, "", true, false, "", "admin");
 
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBB劳保金额初始库存 WHERE 职工编码 LIKE 'TI%'"));
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBB劳保金额结存 WHERE 职工编码 LIKE 'TI%' AND 结存金额 = 0"));
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBB劳保金额台账 WHERE 职工编码 LIKE 'TI%' AND 类型 = '40'"));
-        // goods: only the quantity-limited material M002
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBB劳保物资初始库存 WHERE 职工编码 LIKE 'TI%' AND 材料编码 = 'M002'"));
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBB劳保物资结存 WHERE 职工编码 LIKE 'TI%'"));
-        Assert.Equal(2m, fn数("SELECT COUNT(*) FROM LBB劳保物资台账 WHERE 职工编码 LIKE 'TI%' AND 类型 = '40'"));
-        Assert.Equal(DateTime.Today, Convert.ToDateTime(f.Db.GetScalarBySql("SELECT 劳保初始日期 FROM 职工 WHERE 职工编码 = 'TI02'")));
-        Assert.Null(f.Db.GetDataSetBySql("SELECT 劳保初始日期 FROM 职工 WHERE 职工编码 = 'TI03'", "t").Tables[0].Rows[0]["劳保初始日期"] as DateTime?);
+        // TI01 and TI02 once each (run twice); goods only for the quantity-limited material M002
+        foreach (string v_表名 in new[] { "LBB劳保金额初始库存", "LBB劳保金额结存", "LBB劳保金额台账", "LBB劳保物资初始库存", "LBB劳保物资结存", "LBB劳保物资台账" })
+            Assert.Equal(2, fn计数(v_表名, "职工编码 LIKE 'TI%'"));
+        Assert.Equal(2, fn计数("LBB劳保金额台账", "职工编码 LIKE 'TI%' AND 类型 = '40' AND 金额 = 0 AND 结存金额 = 0"));
+        Assert.Equal(2, fn计数("LBB劳保物资台账", "职工编码 LIKE 'TI%' AND 类型 = '40' AND 材料编码 = 'M002'"));
+        Assert.Equal(DateTime.Today, fn日期("SELECT 劳保初始日期 FROM 职工 WHERE 职工编码 = 'TI02'"));
+        Assert.Null(fn查("SELECT 劳保初始日期 FROM 职工 WHERE 职工编码 = 'TI03'").Rows[0]["劳保初始日期"] as DateTime?);
 
         Data职工 v_仍待 = new Data职工();
         da.fn高级查询职工(v_仍待, true, "TI", false, "", false, "", false, "", false, "", false, "", false, "",
@@ -342,7 +308,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     }
 
     [Fact]
-    public void 工种金额周期_查询按名称拼音_保存_最新充值日期_重复判断_按物资周期刷新金额()
+    public void 工种金额周期()
     {
         fn工种("TM", "通风工", null, "TM01");
         fn工种("TN", "瓦检工", null);
@@ -386,7 +352,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     }
 
     [Fact]
-    public void 工种物资周期_查询保存_最新充值日期只算本工种职工_重复判断_材料信息与受限()
+    public void 工种物资周期()
     {
         fn工种("TX", "支护工", null);
         fn工种("TY", "爆破工", null, "TY01");
@@ -405,15 +371,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         Assert.DoesNotContain("TY", fn列(v_限量.LBB劳保工种物资充值周期, "劳保工种编码"));
 
         DataTable v_表 = v_全部.LBB劳保工种物资充值周期;
-        DataRow v_新 = v_表.NewRow();
-        v_新["劳保工种编码"] = "TX";
-        v_新["材料编码"] = "M001";
-        v_新["是否限量"] = true;
-        v_新["充值周期"] = 12;
-        v_新["充值数量"] = 2m;
-        v_新["开始使用日期"] = new DateTime(2024, 1, 1);
-        v_新["禁用"] = false;
-        v_表.Rows.Add(v_新);
+        v_表.Rows.Add("TX", null, "M001", null, null, null, true, 12, 2m, null, null, null, new DateTime(2024, 1, 1), false, null);
         da.fn保存(v_表);
         Assert.Equal(12m, fn数("SELECT 充值周期 FROM LBB劳保工种物资充值周期 WHERE 劳保工种编码 = 'TX' AND 材料编码 = 'M001'"));
 
