@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -40,6 +42,37 @@ public class DbFixture : IDisposable
                     return v_目录.FullName;
         }
         throw new DirectoryNotFoundException("BELNEREN.sln not found above " + AppContext.BaseDirectory);
+    }
+
+    /// <summary>带参数执行一段 SQL（准备数据、读回结果）：values 依次作为 @p0、@p1 … 传入；返回第一个结果集。</summary>
+    public DataTable Sql(string sql, params object[] values)
+    {
+        using (DbConnection v_连接 = DataBase.ProviderFactory.CreateConnection())
+        {
+            v_连接.ConnectionString = DataBase.ConnectionString;
+            v_连接.Open();
+            DbCommand v_命令 = v_连接.CreateCommand();
+            v_命令.CommandText = sql;
+            for (int i = 0; i < values.Length; i++)
+            {
+                System.Data.Common.DbParameter v_参数 = v_命令.CreateParameter();
+                v_参数.ParameterName = "@p" + i;
+                v_参数.Value = values[i] ?? DBNull.Value;
+                v_命令.Parameters.Add(v_参数);
+            }
+            DbDataAdapter v_适配器 = DataBase.ProviderFactory.CreateDataAdapter();
+            v_适配器.SelectCommand = v_命令;
+            DataTable v_表 = new DataTable();
+            v_适配器.Fill(v_表);
+            return v_表;
+        }
+    }
+
+    /// <summary>带参数的查询的第一行第一列；没有行时为 null。</summary>
+    public object Scalar(string sql, params object[] values)
+    {
+        DataTable v_表 = Sql(sql, values);
+        return v_表.Rows.Count == 0 ? null : v_表.Rows[0][0];
     }
 
     public void Dispose()

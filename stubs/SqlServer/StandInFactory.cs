@@ -82,7 +82,28 @@ namespace SqlServerStandIn
 
     public sealed class StandInParameter : DbParameter
     {
-        public override DbType DbType { get; set; } = DbType.String;
+        DbType? _dbType;
+
+        /// <summary>The type set, or else the one the value implies, as SqlClient infers it.</summary>
+        public override DbType DbType
+        {
+            get
+            {
+                if (_dbType != null) return _dbType.Value;
+                switch (Value)
+                {
+                    case bool _: return DbType.Boolean;
+                    case int _: case short _: case byte _: return DbType.Int32;
+                    case long _: return DbType.Int64;
+                    case decimal _: return DbType.Decimal;
+                    case double _: case float _: return DbType.Double;
+                    case DateTime _: return DbType.DateTime;
+                    case byte[] _: return DbType.Binary;
+                    default: return DbType.String;
+                }
+            }
+            set => _dbType = value;
+        }
         public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
         public override bool IsNullable { get; set; }
         public override string ParameterName { get; set; } = "";
@@ -91,7 +112,7 @@ namespace SqlServerStandIn
         public override DataRowVersion SourceVersion { get; set; } = DataRowVersion.Current;
         public override object Value { get; set; }
         public override int Size { get; set; }
-        public override void ResetDbType() => DbType = DbType.String;
+        public override void ResetDbType() => _dbType = null;
         internal string Bare => ParameterName.TrimStart('@');
     }
 
