@@ -32,15 +32,15 @@ END");
     }
 
     /// <summary>写一张料单并返回 ID。</summary>
-    private int fn料单(string v_部门, string v_来源, string v_用途, string v_材料, decimal v_金额, int v_状态, string v_日期 = "2031-05-10")
+    private int fn料单(string v_部门, string v_来源, string v_用途, string v_材料, decimal v_金额, int v_状态, DateTime? v_日期 = null)
     {
-        f.Db.ExecuteSql(string.Format(@"INSERT INTO 材料单据 (单据编号, 申请日期, 部门编码, 费用编码, 费用来源, 用途, 计划数量, 计划单价, 计划金额, 料单状态, 记帐标志, 录入人, 录入时间)
-VALUES ('D' + '{0}', '{1}', '{0}', '{2}', {3}, '{4}', 1, {5}, {5}, {6}, 0, 'admin', '{1}')",
-            v_部门, v_日期, v_材料, v_来源 == null ? "NULL" : "'" + v_来源 + "'", v_用途, v_金额, v_状态));
+        f.Sql(@"INSERT INTO 材料单据 (单据编号, 申请日期, 部门编码, 费用编码, 费用来源, 用途, 计划数量, 计划单价, 计划金额, 料单状态, 记帐标志, 录入人, 录入时间)
+VALUES ('D' + @p0, @p1, @p0, @p2, @p3, @p4, 1, @p5, @p5, @p6, 0, 'admin', @p1)",
+            v_部门, v_日期 ?? new DateTime(2031, 5, 10), v_材料, v_来源, v_用途, v_金额, v_状态);
         return Convert.ToInt32(f.Db.GetScalarBySql("SELECT MAX(ID) FROM 材料单据"));
     }
 
-    private int fn状态(int v_ID) => Convert.ToInt32(f.Db.GetScalarBySql("SELECT 料单状态 FROM 材料单据 WHERE ID = " + v_ID));
+    private int fn状态(int v_ID) => Convert.ToInt32(f.Scalar("SELECT 料单状态 FROM 材料单据 WHERE ID = @p0", v_ID));
 
     private static DataTable fn料单表(params int[] v_ID)
     {
@@ -71,7 +71,7 @@ VALUES ('D' + '{0}', '{1}', '{0}', '{2}', {3}, '{4}', 1, {5}, {5}, {6}, 0, 'admi
         int c = fn料单("61", "L2", "YT2", "M003", 50m, 4);
         int d = fn料单("61", "L2", "YT2", "M601", 30m, 2);
         fn料单("61", "L1", "YT1", "M001", 999m, 1);                 // 编辑中：不计
-        int e = fn料单("61", "L1", "YT1", "M001", 77m, 2, "2031-04-02"); // 上月
+        int e = fn料单("61", "L1", "YT1", "M001", 77m, 2, new DateTime(2031, 4, 2)); // 上月
         var da = new da材料费刷卡();
 
         DataSet 汇总 = da.fn查询材料费汇总(2031, 5, "61");
@@ -105,7 +105,7 @@ VALUES ('D' + '{0}', '{1}', '{0}', '{2}', {3}, '{4}', 1, {5}, {5}, {6}, 0, 'admi
 
         da.fn确认料单刷卡(fn料单表(a, b), "admin", true);
         Assert.Equal(3, fn状态(a));
-        DataTable t = f.Db.GetDataSetBySql("SELECT 刷卡时间, 确认人 FROM 材料单据 WHERE ID = " + a, "t").Tables[0];
+        DataTable t = f.Sql("SELECT 刷卡时间, 确认人 FROM 材料单据 WHERE ID = @p0", a);
         Assert.NotEqual(DBNull.Value, t.Rows[0]["刷卡时间"]);
         Assert.Equal("admin", t.Rows[0]["确认人"]);
         Assert.Empty(fnID(da.fn查询待刷卡材料("62")));
@@ -136,7 +136,7 @@ VALUES ('D' + '{0}', '{1}', '{0}', '{2}', {3}, '{4}', 1, {5}, {5}, {6}, 0, 'admi
         int a = fn料单("64", "L1", "YT1", "M001", 100m, 2);
         fn料单("64", "L1", "YT2", "M002", 40m, 3);
         fn料单("64", "L2", "YT2", "M003", 60m, 4);
-        int d = fn料单("64", "L2", "YT1", "M601", 5m, 2, "2031-06-01");
+        int d = fn料单("64", "L2", "YT1", "M601", 5m, 2, new DateTime(2031, 6, 1));
         var da = new FYLY.da费用来源刷卡();
 
         DataSet 全部 = da.fn查询费用来源汇总(2031, 5, "64", false);
@@ -163,10 +163,10 @@ VALUES ('D' + '{0}', '{1}', '{0}', '{2}', {3}, '{4}', 1, {5}, {5}, {6}, 0, 'admi
     [Fact]
     public void 费用来源_明细筛选确认与退回()
     {
-        int a = fn料单("65", "L1", "YT1", "M601", 8m, 2, "2031-05-03");
-        int b = fn料单("65", "L1", "YT2", "M001", 25m, 3, "2031-05-20");
-        int c = fn料单("65", "L2", "YT1", "M002", 120m, 4, "2031-07-01");
-        int n = fn料单("65", null, "YT1", "M003", 45m, 4, "2031-05-05");   // 无费用来源：不在来源明细
+        int a = fn料单("65", "L1", "YT1", "M601", 8m, 2, new DateTime(2031, 5, 3));
+        int b = fn料单("65", "L1", "YT2", "M001", 25m, 3, new DateTime(2031, 5, 20));
+        int c = fn料单("65", "L2", "YT1", "M002", 120m, 4, new DateTime(2031, 7, 1));
+        int n = fn料单("65", null, "YT1", "M003", 45m, 4, new DateTime(2031, 5, 5));   // 无费用来源：不在来源明细
         var da = new FYLY.da费用来源刷卡();
         var 日 = new DateTime(2031, 5, 1);
         Func<bool, string, bool, string, bool, bool, DateTime, bool, string, bool, bool, int[]> 查 =
@@ -208,7 +208,7 @@ VALUES ('D' + '{0}', '{1}', '{0}', '{2}', {3}, '{4}', 1, {5}, {5}, {6}, 0, 'admi
         Assert.Equal(new[] { b }, fnID(da.fn查询消耗明细("66", true, "L2", true, 2031, 5, false, DateTime.Today, false, DateTime.Today, false, "", false, false)));
 
         da.fn确认料单刷卡(fn料单表(a), true);
-        DataTable t = f.Db.GetDataSetBySql("SELECT 是否已打印领料凭证, 刷卡时间 FROM 材料单据 WHERE ID = " + a, "t").Tables[0];
+        DataTable t = f.Sql("SELECT 是否已打印领料凭证, 刷卡时间 FROM 材料单据 WHERE ID = @p0", a);
         Assert.True(Convert.ToBoolean(t.Rows[0]["是否已打印领料凭证"]));
         Assert.NotEqual(DBNull.Value, t.Rows[0]["刷卡时间"]);
         da.fn退回料单刷卡(fn料单表(b), false);

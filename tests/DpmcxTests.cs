@@ -22,15 +22,15 @@ public class DpmcxTests : IClassFixture<DbFixture>
     private static string 行(DataTable v_表, params string[] v_列) =>
         string.Join(" | ", v_表.Rows.Cast<DataRow>().Select(r => string.Join(",", v_列.Select(c => r[c] is decimal d ? d.ToString("0.##") : Convert.ToString(r[c])))));
 
-    private static string 单据(string 部门, string 日期, string 材料, string 来源, decimal 实际, decimal 计划, string 计划年月, string 大类) =>
-        "INSERT INTO 材料单据 (部门编码, 申请日期, 费用编码, 费用来源, 实际金额, 计划金额, 计划年, 计划月, 大类, 料单状态) VALUES ('" + 部门 + "','" + 日期 + "','" + 材料 + "','" + 来源
-        + "'," + 实际 + "," + 计划 + "," + (计划年月 == null ? "NULL,NULL" : 计划年月) + "," + (大类 == null ? "NULL" : "'" + 大类 + "'") + ",4)\n";
+    private void 单据(string 部门, DateTime 日期, string 材料, string 来源, decimal 实际, decimal 计划, int? 计划年, int? 计划月, string 大类) =>
+        f.Sql("INSERT INTO 材料单据 (部门编码, 申请日期, 费用编码, 费用来源, 实际金额, 计划金额, 计划年, 计划月, 大类, 料单状态) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, 4)",
+            部门, 日期, 材料, 来源, 实际, 计划, 计划年, 计划月, 大类);
 
-    private static string 明细(int ID, int 年, int 月, string 部门, string 科目, decimal 金额, int 派生) =>
-        "INSERT INTO 部门明细 (ID, 年, 月, 部门编码, 科目编码, 金额, 派生) VALUES (" + ID + "," + 年 + "," + 月 + ",'" + 部门 + "','" + 科目 + "'," + 金额 + "," + 派生 + ")\n";
+    private void 明细(int ID, int 年, int 月, string 部门, string 科目, decimal 金额, int 派生) =>
+        f.Sql("INSERT INTO 部门明细 (ID, 年, 月, 部门编码, 科目编码, 金额, 派生) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", ID, 年, 月, 部门, 科目, 金额, 派生);
 
-    private static string 日资(string 日期, string 部门, string 职工, string 类别, string 收入) =>
-        "INSERT INTO 职工日资 (日期, 部门编码, 职工编码, 出勤, 地点, 工资类别, 收入) VALUES ('" + 日期 + "','" + 部门 + "','" + 职工 + "','A','D1','" + 类别 + "'," + 收入 + ")\n";
+    private void 日资(DateTime 日期, string 部门, string 职工, string 类别, decimal? 收入) =>
+        f.Sql("INSERT INTO 职工日资 (日期, 部门编码, 职工编码, 出勤, 地点, 工资类别, 收入) VALUES (@p0, @p1, @p2, 'A', 'D1', @p3, @p4)", 日期, 部门, 职工, 类别, 收入);
 
     private void 科目()
     {
@@ -75,10 +75,12 @@ public class DpmcxTests : IClassFixture<DbFixture>
         Assert.Equal("", da.fn查询费用来源名称("O'X"));
 
         // the period 04-26..05-25 up to 05-20: the day's cost and the period's cost per department
-        X("INSERT INTO 月结期间 (年, 月, 起始日期, 结束日期) VALUES (2031, 5, '2031-04-26', '2031-05-25')\n"
-            + 单据("01", "2031-05-20 10:00", "M001", "A", 100, 0, null, null) + 单据("01", "2031-04-26", "M002", "A", 50, 0, null, null)
-            + 单据("02", "2031-05-20", "M003", "B", 30, 0, null, null) + 单据("01", "2031-04-25", "M001", "A", 999, 0, null, null)
-            + 单据("02", "2031-05-21", "M001", "A", 777, 0, null, null));
+        X("INSERT INTO 月结期间 (年, 月, 起始日期, 结束日期) VALUES (2031, 5, '2031-04-26', '2031-05-25')");
+        单据("01", new DateTime(2031, 5, 20, 10, 0, 0), "M001", "A", 100, 0, null, null, null);
+        单据("01", new DateTime(2031, 4, 26), "M002", "A", 50, 0, null, null, null);
+        单据("02", new DateTime(2031, 5, 20), "M003", "B", 30, 0, null, null, null);
+        单据("01", new DateTime(2031, 4, 25), "M001", "A", 999, 0, null, null, null);
+        单据("02", new DateTime(2031, 5, 21), "M001", "A", 777, 0, null, null, null);
         DataSet v_领导 = da.fn领导查询按部门材料查询(new DateTime(2031, 5, 20), 1);
         Assert.Equal("01,100,150 | 02,30,30 | ,130,180", 行(v_领导.Tables[0], "部门编码", "当日金额", "本期金额"));
         Assert.Equal("合计", v_领导.Tables[0].Rows[2]["部门名称"]);
@@ -86,8 +88,8 @@ public class DpmcxTests : IClassFixture<DbFixture>
 
         // the market month's own entries (派生=0) per department and 科目; counter-entries and other months left out
         科目();
-        X(明细(3101, 2031, 5, "01", "K1", 100, 0) + 明细(3102, 2031, 5, "01", "K1", 20, 0) + 明细(3103, 2031, 5, "02", "K2", 120, 1)
-            + 明细(3104, 2031, 5, "01", "K2", 5, 0) + 明细(3105, 2031, 4, "01", "K1", 999, 0));
+        明细(3101, 2031, 5, "01", "K1", 100, 0); 明细(3102, 2031, 5, "01", "K1", 20, 0); 明细(3103, 2031, 5, "02", "K2", 120, 1);
+        明细(3104, 2031, 5, "01", "K2", 5, 0); 明细(3105, 2031, 4, "01", "K1", 999, 0);
         DataTable t = da.fn查询部门分项费用汇总表().Tables[0];
         Assert.Equal("01,K1,电费,120 | 01,K2,运输费,5", 行(t, "部门编码", "科目编码", "科目名称", "金额"));
     }
@@ -120,10 +122,12 @@ public class DpmcxTests : IClassFixture<DbFixture>
         X("UPDATE 系统参数 SET 值='2032-03' WHERE 名称='月结月份'\nUPDATE config SET 参数值='20' WHERE 参数='JGZ大屏幕页面切换间隔时间'\n"
             + "INSERT INTO 月结期间 (年, 月, 起始日期, 结束日期) VALUES (2032, 3, '2032-02-26', '2032-03-25')\n"
             + "INSERT INTO 月结期间 (年, 月, 起始日期, 结束日期) VALUES (2032, 2, '2032-01-26', '2032-02-25')\n"
-            + "INSERT INTO 费用来源 (口径编码, 口径名称) VALUES ('LY1','材料费')\n"
-            + 单据("01", "2032-03-01", "M001", "LY1", 100, 120, "2032,3", "劳保") + 单据("01", "2032-03-25 16:00", "M002", "LY2", 40, 30, "2032,3", "材料")
-            + 单据("02", "2032-02-26", "M003", "LY1", 60, 50, "2032,3", "劳保") + 单据("01", "2032-02-10", "M001", "LY1", 25, 25, "2032,2", "劳保")
-            + 单据("02", "2032-03-26", "M001", "LY1", 999, 999, "2032,4", "劳保"));
+            + "INSERT INTO 费用来源 (口径编码, 口径名称) VALUES ('LY1','材料费')");
+        单据("01", new DateTime(2032, 3, 1), "M001", "LY1", 100, 120, 2032, 3, "劳保");
+        单据("01", new DateTime(2032, 3, 25, 16, 0, 0), "M002", "LY2", 40, 30, 2032, 3, "材料");
+        单据("02", new DateTime(2032, 2, 26), "M003", "LY1", 60, 50, 2032, 3, "劳保");
+        单据("01", new DateTime(2032, 2, 10), "M001", "LY1", 25, 25, 2032, 2, "劳保");
+        单据("02", new DateTime(2032, 3, 26), "M001", "LY1", 999, 999, 2032, 4, "劳保");
         DataRow v_期 = da.fn查询月结期间();
         Assert.Equal("2032,3", v_期["年"] + "," + v_期["月"]);
         DataRow v_当前 = da.fn查询当前年月(new DateTime(2032, 2, 26));
@@ -143,8 +147,9 @@ public class DpmcxTests : IClassFixture<DbFixture>
     public void Old上月汇总_一月的上月是上一年十二月()
     {
         X("UPDATE 系统参数 SET 值='2035-01' WHERE 名称='月结月份'\n"
-            + "INSERT INTO 月结期间 (年, 月, 起始日期, 结束日期) VALUES (2034, 12, '2034-12-01', '2034-12-31')\n"
-            + 单据("02", "2034-12-31 09:00", "M001", "LY9", 12, 0, null, null) + 单据("02", "2035-01-02", "M001", "LY9", 99, 0, null, null));
+            + "INSERT INTO 月结期间 (年, 月, 起始日期, 结束日期) VALUES (2034, 12, '2034-12-01', '2034-12-31')");
+        单据("02", new DateTime(2034, 12, 31, 9, 0, 0), "M001", "LY9", 12, 0, null, null, null);
+        单据("02", new DateTime(2035, 1, 2), "M001", "LY9", 99, 0, null, null, null);
         Assert.Equal("02,12", 行(new OLD.da大屏幕().fn查询材料费上月汇总表("LY9").Tables[0], "部门编码", "材料费"));
     }
 
@@ -153,11 +158,12 @@ public class DpmcxTests : IClassFixture<DbFixture>
     {
         var da = new OLD.da大屏幕();
         科目();
-        X("UPDATE 系统参数 SET 值='2032-03' WHERE 名称='月结月份'\n"
-            + 明细(3201, 2032, 3, "01", "K1", 100, 0) + 明细(3202, 2032, 3, "02", "K2", 100, 1) + 明细(3203, 2032, 3, "01", "K2", 30, 0)
-            + 明细(3204, 2032, 3, "02", "K1", 15, 0) + 明细(3205, 2032, 2, "01", "K1", 999, 0)
-            + 日资("2032-03-02", "01", "Z001", "01", "50") + 日资("2032-03-09", "01", "Z001", "01", "30") + 日资("2032-03-09", "01", "Z002", "01", "100")
-            + 日资("2032-03-31 18:00", "02", "Z003", "01", "20") + 日资("2032-04-01", "01", "Z001", "01", "999"));
+        X("UPDATE 系统参数 SET 值='2032-03' WHERE 名称='月结月份'");
+        明细(3201, 2032, 3, "01", "K1", 100, 0); 明细(3202, 2032, 3, "02", "K2", 100, 1); 明细(3203, 2032, 3, "01", "K2", 30, 0);
+        明细(3204, 2032, 3, "02", "K1", 15, 0); 明细(3205, 2032, 2, "01", "K1", 999, 0);
+        日资(new DateTime(2032, 3, 2), "01", "Z001", "01", 50); 日资(new DateTime(2032, 3, 9), "01", "Z001", "01", 30);
+        日资(new DateTime(2032, 3, 9), "01", "Z002", "01", 100); 日资(new DateTime(2032, 3, 31, 18, 0, 0), "02", "Z003", "01", 20);
+        日资(new DateTime(2032, 4, 1), "01", "Z001", "01", 999);
         Assert.Equal("01,2,130 | 02,1,15", 行(da.fn查询结算汇总表().Tables[0], "部门编码", "笔数", "结算金额"));
         Assert.Equal("01,K1,100 | 01,K2,30 | 02,K1,15", 行(da.fn查询分项费用汇总表().Tables[0], "部门编码", "科目编码", "金额"));
         // receipts are the counter-entries (派生=1), charges the department's own entries
@@ -168,27 +174,25 @@ public class DpmcxTests : IClassFixture<DbFixture>
     // ---- safety display: records R1..R4 on AQA公共口径 1 '01', 2 '02', 3..8 the other dimensions, AQA隐患项目 1 ----
     private void 安全隐患数据(bool v_允许作废)
     {
-        X("UPDATE config SET 参数值='" + (v_允许作废 ? "1" : "0") + "' WHERE 参数='AQA安全隐患是否允许作废'");
+        f.Sql("UPDATE config SET 参数值=@p0 WHERE 参数='AQA安全隐患是否允许作废'", v_允许作废 ? "1" : "0");
         if (Convert.ToInt32(f.Db.GetScalarBySql("SELECT COUNT(*) FROM AQA公共口径")) > 0)
             return;
-        string s = "";
-        foreach (string v in new[] { "'01','综采一队'", "'02','机电二队'", "'LB1','日常检查'", "'WZ1','工作面'", "'ZY1','采煤'", "'JB1','一般'", "'XZ1','一组'", "'YL1','管理'" })
-            s += "INSERT INTO AQA公共口径 (编码, 名称) VALUES (" + v + ")\n";
-        s += "INSERT INTO AQA隐患项目 (编码, 名称) VALUES ('XM1','顶板')\n";
+        foreach (var (编码, 名称) in new[] { ("01", "综采一队"), ("02", "机电二队"), ("LB1", "日常检查"), ("WZ1", "工作面"), ("ZY1", "采煤"), ("JB1", "一般"), ("XZ1", "一组"), ("YL1", "管理") })
+            f.Sql("INSERT INTO AQA公共口径 (编码, 名称) VALUES (@p0, @p1)", 编码, 名称);
+        X("INSERT INTO AQA隐患项目 (编码, 名称) VALUES ('XM1','顶板')");
         // 被检部门, 收入部门, 支出部门, 描述, 量化, 服务费, 状态, 作废, 需要整改, 已整改, 限改时间, 复查时间
-        foreach (string v in new[] {
-            "1,2,1,'顶板离层',10,100,NULL,0,1,0,'2000-01-01',NULL", "1,2,1,'顶板离层',5,50,'已审批',0,0,0,NULL,NULL",
-            "1,2,1,'顶板离层',7,70,'已审批',1,0,0,NULL,NULL", "2,1,2,'电缆破损',1,20,'已审批',0,1,1,NULL,'2000-01-01'" })
-            s += "INSERT INTO AQA安全隐患记录 (被检部门, 收入部门, 支出部门, 隐患详细描述, 量化指数总额, 服务费总额, 审批状态名称, 是否作废, 是否需要整改, 是否已整改, 限改时间, 复查时间, "
-                + "检查类别, 地理位置, 专业, 严重级别, 检查小组, 隐患类别, 隐患项目, 录入人) VALUES (" + v + ",3,4,5,6,7,8,1,'admin')\n";
+        DateTime v_早 = new DateTime(2000, 1, 1);
+        foreach (object[] v in new[] {
+            new object[] { 1, 2, 1, "顶板离层", 10, 100, null, 0, 1, 0, v_早, null }, new object[] { 1, 2, 1, "顶板离层", 5, 50, "已审批", 0, 0, 0, null, null },
+            new object[] { 1, 2, 1, "顶板离层", 7, 70, "已审批", 1, 0, 0, null, null }, new object[] { 2, 1, 2, "电缆破损", 1, 20, "已审批", 0, 1, 1, null, v_早 } })
+            f.Sql("INSERT INTO AQA安全隐患记录 (被检部门, 收入部门, 支出部门, 隐患详细描述, 量化指数总额, 服务费总额, 审批状态名称, 是否作废, 是否需要整改, 是否已整改, 限改时间, 复查时间, "
+                + "检查类别, 地理位置, 专业, 严重级别, 检查小组, 隐患类别, 隐患项目, 录入人) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, 3, 4, 5, 6, 7, 8, 1, 'admin')", v);
         // 父ID, 列表, 编码, 名称, 职务级别, 金额
-        foreach (string v in new[] { "1,'AQA被检查人','Z001','张三','04',30", "1,'AQA被检查人','Z002','李四','02',10", "2,'AQA被检查人','Z001','张三','04',5",
-            "3,'AQA被检查人','Z002','李四','02',100", "4,'AQA被检查人','Z003','王五','04',6", "1,'AQA检查人','Z003','王五','03',8", "4,'AQA检查人','Z003','王五','03',4" })
-        {
-            string[] p = v.Split(new[] { ',' }, 3);
-            s += "INSERT INTO AQA安全隐患记录_人员 (父ID, 列表ID, 编码, 名称, 职务级别, 金额) SELECT " + p[0] + ", ID, " + p[2] + " FROM PUB列表 WHERE 列表名称=" + p[1] + "\n";
-        }
-        X(s);
+        foreach (var (父ID, 列表, 编码, 名称, 级别, 金额) in new[] { (1, "AQA被检查人", "Z001", "张三", "04", 30), (1, "AQA被检查人", "Z002", "李四", "02", 10),
+            (2, "AQA被检查人", "Z001", "张三", "04", 5), (3, "AQA被检查人", "Z002", "李四", "02", 100), (4, "AQA被检查人", "Z003", "王五", "04", 6),
+            (1, "AQA检查人", "Z003", "王五", "03", 8), (4, "AQA检查人", "Z003", "王五", "03", 4) })
+            f.Sql("INSERT INTO AQA安全隐患记录_人员 (父ID, 列表ID, 编码, 名称, 职务级别, 金额) SELECT @p0, ID, @p2, @p3, @p4, @p5 FROM PUB列表 WHERE 列表名称=@p1",
+                父ID, 列表, 编码, 名称, 级别, 金额);
     }
 
     [Fact]
@@ -282,10 +286,11 @@ public class DpmcxTests : IClassFixture<DbFixture>
             return;
         X("INSERT INTO 工资类别 (口径编码, 口径名称) VALUES ('01','计件')\nINSERT INTO 工资类别 (口径编码, 口径名称) VALUES ('10','奖金')\n"
             + "INSERT INTO 出勤类别 (出勤编码, 出勤名称) VALUES ('A','出勤')\nINSERT INTO 出勤地点 (地点编码, 地点名称) VALUES ('D1','井下')\n"
-            + "INSERT INTO 职工系数 (年, 月, 部门编码, 职工编码, 工资系数) VALUES (2033, 1, '01', 'Z001', 1.5)\n"
-            + 日资("2033-01-05", "01", "Z001", "01", "10.4") + 日资("2033-01-06", "01", "Z002", "01", "20") + 日资("2033-01-06", "01", "Z001", "10", "7")
-            + 日资("2033-01-07", "02", "Z003", "01", "NULL") + 日资("2033-01-07 17:30", "02", "Z001", "01", "4") + 日资("2033-01-08", "01", "Z001", "01", "5")
-            + 日资("2033-02-03", "01", "Z002", "10", "9"));
+            + "INSERT INTO 职工系数 (年, 月, 部门编码, 职工编码, 工资系数) VALUES (2033, 1, '01', 'Z001', 1.5)");
+        日资(new DateTime(2033, 1, 5), "01", "Z001", "01", 10.4m); 日资(new DateTime(2033, 1, 6), "01", "Z002", "01", 20);
+        日资(new DateTime(2033, 1, 6), "01", "Z001", "10", 7); 日资(new DateTime(2033, 1, 7), "02", "Z003", "01", null);
+        日资(new DateTime(2033, 1, 7, 17, 30, 0), "02", "Z001", "01", 4); 日资(new DateTime(2033, 1, 8), "01", "Z001", "01", 5);
+        日资(new DateTime(2033, 2, 3), "01", "Z002", "10", 9);
     }
 
     [Fact]

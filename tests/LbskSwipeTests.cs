@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using DorleNix.Common.BELNEREN.LBSK;
 using DorleNix.Common.BELNEREN.LBSK.Select;
@@ -16,8 +17,10 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
     public LbskSwipeTests(DbFixture f) { this.f = f; }
 
     private static readonly DateTime d0 = DateTime.MinValue;
-    private void X(string sql) { f.Db.ExecuteSql(sql); }
-    private DataTable Q(string sql) { return f.Db.GetDataSetBySql(sql, "t").Tables[0]; }
+    private void X(string sql, params object[] v) { f.Sql(sql, v); }
+    private DataTable Q(string sql, params object[] v) { return f.Sql(sql, v); }
+    /// <summary>fn职工数据源 的文本把拼音放在 '%@1%' 里；以参数 @p0 代入。</summary>
+    private DataTable Q源(string sql, string v_拼音) { return Q(sql.Replace("'%@1%'", "'%' + @p0 + '%'"), v_拼音); }
     private static decimal D(object v) { return Convert.ToDecimal(v); }
     private static string[] C(DataTable t, string v_列) { return t.Rows.Cast<DataRow>().Select(r => r[v_列].ToString()).ToArray(); }
     private static decimal[] N(DataTable t, string v_列) { return t.Rows.Cast<DataRow>().Select(r => D(r[v_列])).ToArray(); }
@@ -25,38 +28,40 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
 
     private void fn职工(string v_编码, string v_拼音, string v_部门, string v_工种)
     {
-        X("INSERT INTO 职工 (职工编码, 职工姓名, 拼音, 在册部门, 劳保工种, 是否在岗) VALUES ('" + v_编码 + "', '职工" + v_编码 + "', '" + v_拼音 + "', '" + v_部门 + "', '" + v_工种 + "', 1)");
+        X("INSERT INTO 职工 (职工编码, 职工姓名, 拼音, 在册部门, 劳保工种, 是否在岗) VALUES (@p0, @p1, @p2, @p3, @p4, 1)", v_编码, "职工" + v_编码, v_拼音, v_部门, v_工种);
     }
     private void fn部门(string v_编码, string v_拼音, int v_级别, string v_上级, int v_是否核算)
     {
-        X("INSERT INTO 部门 (部门编码, 部门名称, 拼音, 级别, 上级, 末级, 禁用, 是否核算) VALUES ('" + v_编码 + "', '部门" + v_编码 + "', '" + v_拼音 + "', " + v_级别 + ", '" + v_上级 + "', 1, 0, " + v_是否核算 + ")");
+        X("INSERT INTO 部门 (部门编码, 部门名称, 拼音, 级别, 上级, 末级, 禁用, 是否核算) VALUES (@p0, @p1, @p2, @p3, @p4, 1, 0, @p5)", v_编码, "部门" + v_编码, v_拼音, v_级别, v_上级, v_是否核算);
     }
     /// <summary>部门 S{n}（拼音 BM{n}X）、工种 GZ{n}（查询码 CX{n}G）和职工 SW{n}（拼音 ZG{n}）。</summary>
     private void fn人员(string n)
     {
         fn部门("S" + n, "BM" + n + "X", 1, "", 1);
-        X("INSERT INTO LBB劳保工种 (序号, 劳保工种编码, 劳保工种名称, 查询码, 禁用) VALUES (9, 'GZ" + n + "', '工种" + n + "', 'CX" + n + "G', 0)");
+        X("INSERT INTO LBB劳保工种 (序号, 劳保工种编码, 劳保工种名称, 查询码, 禁用) VALUES (9, @p0, @p1, @p2, 0)", "GZ" + n, "工种" + n, "CX" + n + "G");
         fn职工("SW" + n, "ZG" + n, "S" + n, "GZ" + n);
     }
-    private void fn结存(string v_职工, decimal v_金额) { X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('" + v_职工 + "', " + v_金额 + ")"); }
-    private void fn结存(string v_职工, string v_材料, decimal v_数量) { X("INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES ('" + v_职工 + "', '" + v_材料 + "', " + v_数量 + ")"); }
+    private void fn结存(string v_职工, decimal v_金额) { X("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES (@p0, @p1)", v_职工, v_金额); }
+    private void fn结存(string v_职工, string v_材料, decimal v_数量) { X("INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES (@p0, @p1, @p2)", v_职工, v_材料, v_数量); }
     /// <summary>台账行：出入类型 1 充值（类型 10）、2 消耗（类型 20）；所属日期取操作时间；材料为 null 时写金额台账。</summary>
     private void fn台账(string v_职工, string v_材料, int v_出入, decimal v_数, string v_时间, object v_单据ID = null)
     {
-        string v_类型 = v_出入 == 1 ? "'10'" : "'20'";
+        string v_类型 = v_出入 == 1 ? "10" : "20";
+        DateTime v_t = DateTime.Parse(v_时间, CultureInfo.InvariantCulture);
         if (v_材料 == null)
-            X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 充值周期所属日期, 金额, 出入类型, 操作员, 操作时间) VALUES (" + v_类型 + ", '" + v_职工 + "', 'GZ01', '" + v_时间 + "', " + v_数 + ", " + v_出入 + ", 'admin', '" + v_时间 + "')");
+            X("INSERT INTO LBB劳保金额台账 (类型, 职工编码, 劳保工种, 充值周期所属日期, 金额, 出入类型, 操作员, 操作时间) VALUES (@p0, @p1, 'GZ01', @p2, @p3, @p4, 'admin', @p2)", v_类型, v_职工, v_t, v_数, v_出入);
         else
-            X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 充值周期所属日期, 数量, 出入类型, 操作员, 操作时间, 材料单据_ID) VALUES (" + v_类型 + ", '" + v_职工 + "', 'GZ01', '" + v_材料 + "', 1, '" + v_时间 + "', " + v_数 + ", " + v_出入 + ", 'admin', '" + v_时间 + "', " + (v_单据ID ?? "NULL") + ")");
+            X("INSERT INTO LBB劳保物资台账 (类型, 职工编码, 劳保工种, 材料编码, 是否受限物资, 充值周期所属日期, 数量, 出入类型, 操作员, 操作时间, 材料单据_ID) VALUES (@p0, @p1, 'GZ01', @p2, 1, @p3, @p4, @p5, 'admin', @p3, @p6)", v_类型, v_职工, v_材料, v_t, v_数, v_出入, v_单据ID);
     }
     /// <summary>劳保刷卡单据；状态 4（已发放）时实际数量、金额同计划，发放日期取录入时间。返回 ID。</summary>
     private object fn单据(string v_编号, string v_部门, string v_职工, string v_材料, decimal v_数量, decimal v_金额, int v_状态, string v_时间)
     {
         bool v_发放 = v_状态 == 4;
-        X("INSERT INTO 材料单据 (单据编号, 部门编码, 职工编码, 费用编码, 计划数量, 计划金额, 实际数量, 实际金额, 料单状态, 记帐标志, 数据来源, 是否限量, 录入人, 录入时间, 发放日期) VALUES ('"
-            + v_编号 + "', '" + v_部门 + "', '" + v_职工 + "', '" + v_材料 + "', " + v_数量 + ", " + v_金额 + ", " + (v_发放 ? v_数量 + ", " + v_金额 : "NULL, NULL")
-            + ", " + v_状态 + ", " + (v_发放 ? 1 : 0) + ", '劳保刷卡', 1, 'admin', '" + v_时间 + "', " + (v_发放 ? "'" + v_时间 + "'" : "NULL") + ")");
-        return f.Db.GetScalarBySql("SELECT ID FROM 材料单据 WHERE 单据编号 = '" + v_编号 + "'");
+        DateTime v_t = DateTime.Parse(v_时间, CultureInfo.InvariantCulture);
+        X("INSERT INTO 材料单据 (单据编号, 部门编码, 职工编码, 费用编码, 计划数量, 计划金额, 实际数量, 实际金额, 料单状态, 记帐标志, 数据来源, 是否限量, 录入人, 录入时间, 发放日期) "
+            + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, '劳保刷卡', 1, 'admin', @p10, @p11)",
+            v_编号, v_部门, v_职工, v_材料, v_数量, v_金额, v_发放 ? v_数量 : null, v_发放 ? v_金额 : null, v_状态, v_发放 ? 1 : 0, v_t, v_发放 ? v_t : null);
+        return f.Scalar("SELECT ID FROM 材料单据 WHERE 单据编号 = @p0", v_编号);
     }
     /// <summary>各结余/状态类的 fn查询部门 与 fn查询劳保工种 读出 fn人员(n) 建的部门和工种。</summary>
     private static void fn部门与工种(Action<Data部门> v_部门, Action<Data劳保工种> v_工种, string n)
@@ -304,7 +309,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         Assert.Equal(new[] { 300m }, N(ds.LBB劳保金额充值状态, "充值金额"));
 
         fn部门与工种(da.fn查询部门, da.fn查询劳保工种, "08");
-        Assert.Equal(new[] { "SW08" }, C(Q(da.fn职工数据源().Replace("@1", "ZG08")), "职工编码"));
+        Assert.Equal(new[] { "SW08" }, C(Q源(da.fn职工数据源(), "ZG08"), "职工编码"));
     }
 
     [Fact]
@@ -337,7 +342,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         Assert.Equal(new[] { "M001" }, C(ds.LBB劳保物资充值状态, "材料编码"));
 
         fn部门与工种(da.fn查询部门, da.fn查询劳保工种, "09");
-        Assert.Equal(new[] { "SW09" }, C(Q(da.fn职工数据源().Replace("@1", "ZG09")), "职工编码"));
+        Assert.Equal(new[] { "SW09" }, C(Q源(da.fn职工数据源(), "ZG09"), "职工编码"));
         Assert.Equal(new[] { "M002", "工作服", "B型", "套" }, da.fn根据材料编码设置材料信息("M002").Where((s, i) => i != 2).ToArray());
     }
 
@@ -361,7 +366,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         Assert.Equal(new[] { 0m, 0m, 70m, 70m }, N(t, "支出"));
         Assert.Equal("2024年2月", t.Rows[1]["充值周期年月"]);
 
-        DataRow r = One(Q(da.fn职工数据源().Replace("@1", "ZG10")));
+        DataRow r = One(Q源(da.fn职工数据源(), "ZG10"));
         Assert.Equal(new object[] { "SW10", 130m }, new object[] { r["职工编码"], D(r["余额"]) });
         Assert.Equal("职工SW10", da.fn根据职工编码查询职工姓名("SW10"));
     }
@@ -383,7 +388,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         Assert.Equal(new[] { "", "", "T11-1", "" }, C(t, "单据编号"));
         Assert.Equal(new[] { 2m, 1m }, new[] { D(t.Rows[3]["收入"]), D(t.Rows[3]["支出"]) });
 
-        Assert.Equal(new[] { "SW11" }, C(Q(da.fn职工数据源().Replace("@1", "ZG11")), "职工编码"));
+        Assert.Equal(new[] { "SW11" }, C(Q源(da.fn职工数据源(), "ZG11"), "职工编码"));
         Assert.Equal(new[] { "职工SW11", "安全帽" }, da.fn获取职工与材料信息("SW11", "M001"));
     }
 

@@ -15,34 +15,35 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     public LbskTopUpTests(DbFixture f) => this.f = f;
 
     private static string[] fn列(DataTable v_表, string v_列) => v_表.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[v_列])).ToArray();
-    private DataTable fn查(string v_sql) => f.Db.GetDataSetBySql(v_sql, "表").Tables[0];
+    private DataTable fn查(string v_sql, params object[] v_值) => f.Sql(v_sql, v_值);
     private DataRow fn行(string v_sql) => fn查(v_sql).Rows.Cast<DataRow>().Single();
-    private int fn计数(string v_表, string v_条件) => Convert.ToInt32(f.Db.GetScalarBySql("SELECT COUNT(*) FROM " + v_表 + " WHERE " + v_条件));
+    /// <summary>Rows of one of this file's tables (a literal name) matching a literal condition.</summary>
+    private int fn计数(string v_表, string v_条件) => Convert.ToInt32(f.Scalar("SELECT COUNT(*) FROM " + v_表 + " WHERE " + v_条件));
     /// <summary>A row's values as "a|b|c", numbers (and bits) without trailing zeros.</summary>
     private static string fn串(DataRow r) => string.Join("|", r.ItemArray.Select(v => v is string || v is DBNull ? Convert.ToString(v)
         : Convert.ToDecimal(v).ToString("0.####", CultureInfo.InvariantCulture)));
-    private DateTime fn日期(string v_sql) => Convert.ToDateTime(f.Db.GetScalarBySql(v_sql));
-    private decimal fn数(string v_sql) => Convert.ToDecimal(f.Db.GetScalarBySql(v_sql) is object v && v != DBNull.Value ? v : 0m);
-    private decimal fn金额结存(string v_职工) => fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = '" + v_职工 + "'");
-    private decimal fn物资结存(string v_职工, string v_材料) => fn数("SELECT 结存数量 FROM LBB劳保物资结存 WHERE 职工编码 = '" + v_职工 + "' AND 材料编码 = '" + v_材料 + "'");
+    private DateTime fn日期(string v_sql) => Convert.ToDateTime(f.Scalar(v_sql));
+    private decimal fn数(string v_sql, params object[] v_值) => Convert.ToDecimal(f.Scalar(v_sql, v_值) is object v && v != DBNull.Value ? v : 0m);
+    private decimal fn金额结存(string v_职工) => fn数("SELECT 结存金额 FROM LBB劳保金额结存 WHERE 职工编码 = @p0", v_职工);
+    private decimal fn物资结存(string v_职工, string v_材料) => fn数("SELECT 结存数量 FROM LBB劳保物资结存 WHERE 职工编码 = @p0 AND 材料编码 = @p1", v_职工, v_材料);
     /// <summary>An empty table with the columns (and types) of a select, for the staging tables the UI fills.</summary>
     private DataTable fn空表(string v_select) => fn查(v_select + " WHERE 1 = 0");
 
     /// <summary>A job type with one employee per code (in department 01 unless given as "code/dept").</summary>
-    private void fn工种(string v_工种, string v_名称, string v_劳保初始日期, params string[] v_职工)
+    private void fn工种(string v_工种, string v_名称, DateTime? v_劳保初始日期, params string[] v_职工)
     {
-        f.Db.ExecuteSql("INSERT INTO LBB劳保工种 (劳保工种编码, 劳保工种名称, 查询码, 禁用) VALUES ('" + v_工种 + "', '" + v_名称 + "', '" + v_工种 + "', 0)");
+        f.Sql("INSERT INTO LBB劳保工种 (劳保工种编码, 劳保工种名称, 查询码, 禁用) VALUES (@p0, @p1, @p0, 0)", v_工种, v_名称);
         foreach (string[] v_码 in v_职工.Select(c => (c + "/01").Split('/')))
-            f.Db.ExecuteSql("INSERT INTO 职工 (职工编码, 职工姓名, 拼音, 在册部门, 劳保工种, 是否在岗, 劳保初始日期) VALUES ('" + v_码[0] + "', '职工" + v_码[0]
-                + "', 'PY" + v_码[0] + "', '" + v_码[1] + "', '" + v_工种 + "', 1, " + (v_劳保初始日期 == null ? "NULL" : "'" + v_劳保初始日期 + "'") + ")");
+            f.Sql("INSERT INTO 职工 (职工编码, 职工姓名, 拼音, 在册部门, 劳保工种, 是否在岗, 劳保初始日期) VALUES (@p0, @p1, @p2, @p3, @p4, 1, @p5)",
+                v_码[0], "职工" + v_码[0], "PY" + v_码[0], v_码[1], v_工种, v_劳保初始日期);
     }
 
-    private void fn金额周期(string v_工种, int v_周期, decimal v_金额, string v_开始, int v_禁用 = 0)
-        => f.Db.ExecuteSql("INSERT INTO LBB劳保工种金额充值周期 (劳保工种编码, 充值周期, 充值金额, 开始使用日期, 禁用) VALUES ('" + v_工种 + "', " + v_周期 + ", " + v_金额 + ", '" + v_开始 + "', " + v_禁用 + ")");
+    private void fn金额周期(string v_工种, int v_周期, decimal v_金额, DateTime v_开始, int v_禁用 = 0)
+        => f.Sql("INSERT INTO LBB劳保工种金额充值周期 (劳保工种编码, 充值周期, 充值金额, 开始使用日期, 禁用) VALUES (@p0, @p1, @p2, @p3, @p4)", v_工种, v_周期, v_金额, v_开始, v_禁用);
 
-    private void fn物资周期(string v_工种, string v_材料, int v_限量, int v_周期, decimal v_数量, string v_开始, int v_是否充值 = 0, decimal v_计价数量 = 0)
-        => f.Db.ExecuteSql("INSERT INTO LBB劳保工种物资充值周期 (劳保工种编码, 材料编码, 是否限量, 充值周期, 充值数量, 数量, 是否充值, 开始使用日期, 禁用) VALUES ('"
-            + v_工种 + "', '" + v_材料 + "', " + v_限量 + ", " + v_周期 + ", " + v_数量 + ", " + v_计价数量 + ", " + v_是否充值 + ", '" + v_开始 + "', 0)");
+    private void fn物资周期(string v_工种, string v_材料, int v_限量, int v_周期, decimal v_数量, DateTime v_开始, int v_是否充值 = 0, decimal v_计价数量 = 0)
+        => f.Sql("INSERT INTO LBB劳保工种物资充值周期 (劳保工种编码, 材料编码, 是否限量, 充值周期, 充值数量, 数量, 是否充值, 开始使用日期, 禁用) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, 0)",
+            v_工种, v_材料, v_限量, v_周期, v_数量, v_计价数量, v_是否充值, v_开始);
 
     private static void fn充值单个(string v_职工, DateTime v_到年月) => new da劳保充值().fn充值(v_到年月, true, true, false, 0, "单个职工充值", "admin",
         false, 0, false, 0, false, false, false, "", false, "", true, v_职工);
@@ -80,10 +81,10 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     public void 职工周期_选择与暂存()
     {
         fn工种("TC", "采煤工", null, "TC01", "TC02/02");
-        fn金额周期("TC", 1, 30m, "2024-01-01");
-        fn金额周期("TC", 3, 90m, "2024-01-01", 1);
-        fn物资周期("TC", "M002", 1, 6, 1m, "2024-01-01");
-        fn物资周期("TC", "M001", 0, 6, 1m, "2024-01-01");
+        fn金额周期("TC", 1, 30m, new DateTime(2024, 1, 1));
+        fn金额周期("TC", 3, 90m, new DateTime(2024, 1, 1), 1);
+        fn物资周期("TC", "M002", 1, 6, 1m, new DateTime(2024, 1, 1));
+        fn物资周期("TC", "M001", 0, 6, 1m, new DateTime(2024, 1, 1));
 
         da劳保充值 da = new da劳保充值();
         Data劳保充值_设置金额周期 v_金额 = new Data劳保充值_设置金额周期();
@@ -114,9 +115,9 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     [Fact]
     public void 预览_合并标志_不写数据()
     {
-        fn工种("TP", "运输工", "2024-01-10", "TP01");
-        fn金额周期("TP", 2, 40m, "2023-01-01");
-        fn物资周期("TP", "M002", 1, 12, 2m, "2024-01-01");
+        fn工种("TP", "运输工", new DateTime(2024, 1, 10), "TP01");
+        fn金额周期("TP", 2, 40m, new DateTime(2023, 1, 1));
+        fn物资周期("TP", "M002", 1, 12, 2m, new DateTime(2024, 1, 1));
 
         DataSet v_ds = new DataSet();
         // only the combined money-and-goods flag is set, as the real top-up would get it
@@ -138,11 +139,11 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     public void 充值_到期入账_重复与未到期不入账()
     {
         // employee starts 2024-03-15, after the cycles' start: due months count from March
-        fn工种("TA", "掘进工", "2024-03-15", "TA01");
-        fn金额周期("TA", 1, 50m, "2024-01-01");
-        fn金额周期("TA", 6, 100m, "2024-01-01");
-        fn物资周期("TA", "M002", 1, 3, 1m, "2024-01-01");
-        fn物资周期("TA", "M001", 0, 1, 5m, "2024-01-01");
+        fn工种("TA", "掘进工", new DateTime(2024, 3, 15), "TA01");
+        fn金额周期("TA", 1, 50m, new DateTime(2024, 1, 1));
+        fn金额周期("TA", 6, 100m, new DateTime(2024, 1, 1));
+        fn物资周期("TA", "M002", 1, 3, 1m, new DateTime(2024, 1, 1));
+        fn物资周期("TA", "M001", 0, 1, 5m, new DateTime(2024, 1, 1));
 
         fn充值单个("TA01", new DateTime(2024, 6, 20));
         // money: 1-month cycle Mar..Jun (4 x 50) + 6-month cycle Mar (100); goods: M002 Mar and Jun
@@ -170,9 +171,9 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     [Fact]
     public void 充值_选择职工加部门_只充暂存周期()
     {
-        fn工种("TB", "机修工", "2024-01-01", "TB01", "TB02/02", "TB03");
-        fn金额周期("TB", 1, 30m, "2024-01-01");
-        fn金额周期("TB", 3, 90m, "2024-01-01");
+        fn工种("TB", "机修工", new DateTime(2024, 1, 1), "TB01", "TB02/02", "TB03");
+        fn金额周期("TB", 1, 30m, new DateTime(2024, 1, 1));
+        fn金额周期("TB", 3, 90m, new DateTime(2024, 1, 1));
         f.Db.ExecuteSql("INSERT INTO LBBTP选择职工 (批次, 职工编码, 操作员, 类别) VALUES (702, 'TB01', 'admin', '选择职工充值')\n"
             + "INSERT INTO LBBTP选择职工 (批次, 职工编码, 操作员, 类别) VALUES (702, 'TB02', 'admin', '选择职工充值')\n"
             + "INSERT INTO LBBTP设置金额周期 (批次, 职工编码, 劳保工种编码, 充值周期, 操作员, 类别) VALUES (703, 'TB01', 'TB', 3, 'admin', '选择职工充值')");
@@ -189,7 +190,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     public void 调整_结存与台账_批次只调一次()
     {
         fn工种("TD", "电工", null, "TD01");
-        fn物资周期("TD", "M002", 1, 6, 1m, "2024-01-01");
+        fn物资周期("TD", "M002", 1, 6, 1m, new DateTime(2024, 1, 1));
         f.Db.ExecuteSql("INSERT INTO LBB劳保金额结存 (职工编码, 结存金额) VALUES ('TD01', 100)\n"
             + "INSERT INTO LBB劳保物资结存 (职工编码, 材料编码, 结存数量) VALUES ('TD01', 'M002', 2)");
 
@@ -233,7 +234,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     [Fact]
     public void 职工工种_保存写历史清状态()
     {
-        fn工种("TG", "采样工", "2024-01-01", "TG01", "TG02");
+        fn工种("TG", "采样工", new DateTime(2024, 1, 1), "TG01", "TG02");
         f.Db.ExecuteSql("INSERT INTO LBB劳保金额充值状态 (职工编码, 充值周期, 最新充值日期) VALUES ('TG01', 1, '2024-05-01')\n"
             + "INSERT INTO LBB劳保物资充值状态 (职工编码, 材料编码, 最新充值日期) VALUES ('TG01', 'M002', '2024-05-01')\n"
             + "INSERT INTO LBB劳保工种变动历史 (职工编码, 劳保工种编码, 变动人) VALUES ('TG02', 'TG', 'admin')");
@@ -266,8 +267,8 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     public void 初始化_开户_不重复()
     {
         fn工种("TI", "化验工", null, "TI01", "TI02/02", "TI03");
-        fn物资周期("TI", "M002", 1, 6, 1m, "2024-01-01");
-        fn物资周期("TI", "M001", 0, 6, 1m, "2024-01-01");
+        fn物资周期("TI", "M002", 1, 6, 1m, new DateTime(2024, 1, 1));
+        fn物资周期("TI", "M001", 0, 6, 1m, new DateTime(2024, 1, 1));
 
         da劳保初始化 da = new da劳保初始化();
         DataSet v_部门 = new DataSet();
@@ -276,7 +277,7 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
         Data劳保工种 v_工种 = new Data劳保工种();
         da.fn查询劳保工种(v_工种);
         Assert.Contains("化验工", fn列(v_工种.LBB劳保工种, "劳保工种名称"));
-        Assert.Equal(new[] { "TI02" }, fn列(fn查(da.fn职工数据源().Replace("@1", "PYTI02")), "职工编码"));
+        Assert.Equal(new[] { "TI02" }, fn列(fn查(da.fn职工数据源().Replace("'%@1%'", "'%' + @p0 + '%'"), "PYTI02"), "职工编码"));
 
         Data职工 v_待 = new Data职工();
         da.fn查询职工(v_待, false, "", true, "TI", true, true, true);
@@ -312,11 +313,11 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     {
         fn工种("TM", "通风工", null, "TM01");
         fn工种("TN", "瓦检工", null);
-        fn金额周期("TM", 1, 10m, "2024-01-01");
-        fn金额周期("TM", 6, 10m, "2024-02-01", 1);
-        fn物资周期("TM", "M001", 1, 6, 1m, "2024-01-01", 1, 2m);
-        fn物资周期("TM", "M003", 0, 6, 1m, "2024-01-01", 1, 1m);
-        fn物资周期("TM", "M002", 1, 1, 1m, "2024-01-01", 0, 3m);
+        fn金额周期("TM", 1, 10m, new DateTime(2024, 1, 1));
+        fn金额周期("TM", 6, 10m, new DateTime(2024, 2, 1), 1);
+        fn物资周期("TM", "M001", 1, 6, 1m, new DateTime(2024, 1, 1), 1, 2m);
+        fn物资周期("TM", "M003", 0, 6, 1m, new DateTime(2024, 1, 1), 1, 1m);
+        fn物资周期("TM", "M002", 1, 1, 1m, new DateTime(2024, 1, 1), 0, 3m);
         f.Db.ExecuteSql("INSERT INTO LBB劳保金额充值状态 (职工编码, 充值周期, 最新充值日期) VALUES ('TM01', 1, '2024-04-01')");
 
         da劳保工种金额充值周期 da = new da劳保工种金额充值周期();
@@ -356,8 +357,8 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     {
         fn工种("TX", "支护工", null);
         fn工种("TY", "爆破工", null, "TY01");
-        fn物资周期("TX", "M002", 1, 6, 1m, "2024-01-01");
-        fn物资周期("TY", "M002", 0, 6, 1m, "2024-01-01");
+        fn物资周期("TX", "M002", 1, 6, 1m, new DateTime(2024, 1, 1));
+        fn物资周期("TY", "M002", 0, 6, 1m, new DateTime(2024, 1, 1));
         f.Db.ExecuteSql("INSERT INTO LBB劳保物资充值状态 (职工编码, 材料编码, 最新充值日期) VALUES ('TY01', 'M002', '2024-05-01')");
 
         da劳保工种物资充值周期 da = new da劳保工种物资充值周期();

@@ -62,9 +62,10 @@ END");
         return Convert.ToInt64(r["单据ID"]);
     }
 
-    private DataRow[] fn部门明细(string v_条件)
+    /// <summary>部门明细中满足条件的行（按 ID）；v_条件 是本文件里的常量文本，值经 @p0、@p1… 传入。</summary>
+    private DataRow[] fn部门明细(string v_条件, params object[] v_值)
     {
-        return f.Db.GetDataSetBySql("SELECT * FROM 部门明细 WHERE " + v_条件 + " ORDER BY ID", "明细").Tables[0].Rows.Cast<DataRow>().ToArray();
+        return f.Sql("SELECT * FROM 部门明细 WHERE " + v_条件 + " ORDER BY ID", v_值).Rows.Cast<DataRow>().ToArray();
     }
 
     private static void fn拒绝(Action v_调用, string v_原因)
@@ -143,7 +144,7 @@ END");
         DataTable t = fn查询(v_单据编号: "SQ-C1");
         new da市场化结算申请().fn确认结算申请单(t, "admin", "PC-1", true);
 
-        DataRow[] rows = fn部门明细("单据ID = " + v_单据 + " AND 单据编号 = 'SQ-C1'");
+        DataRow[] rows = fn部门明细("单据ID = @p0 AND 单据编号 = @p1", v_单据, "SQ-C1");
         Assert.Equal(2, rows.Length);
         Assert.Equal(new[] { v_前最大 + 1, v_前最大 + 2 }, rows.Select(x => Convert.ToInt64(x["ID"])));
         Assert.Equal(("0301", "2101", "0302", "1101", false), ((string)rows[0]["部门编码"], (string)rows[0]["科目编码"], (string)rows[0]["对方部门"], (string)rows[0]["对方科目"], Convert.ToBoolean(rows[0]["派生"])));
@@ -162,7 +163,7 @@ END");
     public void 退回结算申请单_状态10_清提交人()
     {
         long v_单据 = fn新申请("SQ-D1", 40m);
-        f.Db.ExecuteSql("UPDATE 部门明细申请 SET 状态 = '20', 提交人 = 'admin', 提交计算机 = 'PC-2', 提交时间 = GETDATE() WHERE 单据ID = " + v_单据);
+        f.Sql("UPDATE 部门明细申请 SET 状态 = '20', 提交人 = 'admin', 提交计算机 = 'PC-2', 提交时间 = GETDATE() WHERE 单据ID = @p0", v_单据);
         new da市场化结算申请().fn退回结算申请单(fn查询(v_单据编号: "SQ-D1"), "admin", "PC-3", false);
 
         DataRow r = fn查询(v_单据编号: "SQ-D1").Rows[0];
@@ -271,7 +272,7 @@ INSERT INTO YG市场化_结算申请单 (年, 月, 单据日期, 单据编号, �
         f.Db.ExecuteSql(@"INSERT INTO YG市场化_结算申请单 (年, 月, 单据日期, 单据编号, 部门, 科目, 数量, 单价, 金额, 摘要, 核算级别, 是否已刷卡, 是否已结算, 审批状态名称) VALUES (2032, 6, '2032-06-02', 'YG-E1', '0302', '2102', 3, 40, 120, '拉煤', 0, 0, 0, '待刷卡')
 INSERT INTO YG市场化_结算申请单 (年, 月, 单据日期, 单据编号, 部门, 科目, 数量, 单价, 金额, 摘要, 核算级别, 是否已刷卡, 是否已结算, 审批状态名称) VALUES (2032, 6, '2032-06-03', 'YG-E2', '0302', '2102', 1, 60, 60, '拉料', 0, 0, 0, '待刷卡')
 INSERT INTO YG市场化_结算申请单 (年, 月, 单据日期, 单据编号, 部门, 科目, 数量, 单价, 金额, 摘要, 核算级别, 是否已刷卡, 是否已结算, 审批状态名称) VALUES (2032, 6, '2032-06-04', 'YG-E3', '0301', '2102', 1, 10, 10, '他部门', 0, 0, 0, '待刷卡')");
-        Func<string, string> 号 = 编号 => f.Db.GetScalarBySql("SELECT ID FROM YG市场化_结算申请单 WHERE 单据编号 = '" + 编号 + "'").ToString();
+        Func<string, string> 号 = 编号 => f.Scalar("SELECT ID FROM YG市场化_结算申请单 WHERE 单据编号 = @p0", 编号).ToString();
         string v_组 = 号("YG-E1") + "," + 号("YG-E2");
         var da = new da市场化刷卡();
 
