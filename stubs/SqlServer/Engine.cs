@@ -152,7 +152,12 @@ namespace SqlServerStandIn
                     RegisterFunction(Rewriter.BaseName(fn.Name));
                     return Flow.Next;
                 case DropObjectsStatement dp when dp is DropProcedureStatement || dp is DropFunctionStatement:
-                    foreach (var o in dp.Objects) Sqlite("DELETE FROM " + ModuleTable + " WHERE name = '" + Rewriter.BaseName(o).Replace("'", "''") + "'");
+                    foreach (var o in dp.Objects)
+                        using (var c = new SqliteCommand("DELETE FROM " + ModuleTable + " WHERE name = @n", Connection, Transaction))
+                        {
+                            c.Parameters.AddWithValue("@n", Rewriter.BaseName(o));
+                            c.ExecuteNonQuery();
+                        }
                     return Flow.Next;
                 case RaiseErrorStatement re:
                     throw new StandInException(Format(Convert.ToString(Eval(re.FirstParameter, f)), re.OptionalParameters.Select(p => Eval(p, f)).ToArray()));

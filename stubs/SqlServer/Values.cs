@@ -102,7 +102,7 @@ namespace SqlServerStandIn
                     return ToDouble(v).Value != 0 ? 1L : 0L;
                 case "decimal": case "numeric": case "money": case "smallmoney": case "float": case "real":
                     var d = ToDouble(v).Value;
-                    int sc = scale ?? (name == "decimal" || name == "numeric" ? (len == null ? 0 : 0) : name.EndsWith("money") ? 4 : -1);
+                    int sc = scale ?? (name == "decimal" || name == "numeric" ? 0 : name.EndsWith("money") ? 4 : -1);
                     return sc >= 0 ? Math.Round(d, sc, MidpointRounding.AwayFromZero) : d;
                 case "datetime": case "date": case "smalldatetime": case "datetime2":
                     return ToDateText(v);
