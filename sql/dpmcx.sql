@@ -37,15 +37,7 @@ CREATE PROCEDURE dbo.sp_DPM_部门分项费用汇总表
 AS
 BEGIN
     -- Each department's charges per 科目 in the market-settlement month.
-    DECLARE @年 int, @月 int
-    SELECT @年 = CAST(LEFT(值, 4) AS int), @月 = CAST(RIGHT(值, 2) AS int) FROM 系统参数 WHERE 名称 = '市场化月结月份'
-    SELECT MX.部门编码, BM.部门名称, MX.科目编码, KM.科目名称, SUM(MX.金额) AS 金额
-    FROM 部门明细 MX
-        INNER JOIN 部门 BM ON BM.部门编码 = MX.部门编码
-        LEFT JOIN 科目 KM ON KM.科目编码 = MX.科目编码
-    WHERE MX.年 = @年 AND MX.月 = @月 AND ISNULL(MX.派生, 0) = 0
-    GROUP BY MX.部门编码, BM.部门名称, MX.科目编码, KM.科目名称
-    ORDER BY MX.部门编码, MX.科目编码
+    EXEC dbo.sp_JGZ_分项费用汇总表 '市场化月结月份'
 END
 GO
 CREATE PROCEDURE dbo.sp_JGZ_结算汇总表
@@ -62,11 +54,12 @@ BEGIN
 END
 GO
 CREATE PROCEDURE dbo.sp_JGZ_分项费用汇总表
+    @月份参数 varchar(50) = '月结月份'
 AS
 BEGIN
-    -- Each department's charges per 科目 in the month-end month.
+    -- Each department's charges per 科目 in the month that the 系统参数 row @月份参数 names (the month-end month).
     DECLARE @年 int, @月 int
-    SELECT @年 = CAST(LEFT(值, 4) AS int), @月 = CAST(RIGHT(值, 2) AS int) FROM 系统参数 WHERE 名称 = '月结月份'
+    SELECT @年 = CAST(LEFT(值, 4) AS int), @月 = CAST(RIGHT(值, 2) AS int) FROM 系统参数 WHERE 名称 = @月份参数
     SELECT MX.部门编码, BM.部门名称, MX.科目编码, KM.科目名称, SUM(MX.金额) AS 金额
     FROM 部门明细 MX
         INNER JOIN 部门 BM ON BM.部门编码 = MX.部门编码
