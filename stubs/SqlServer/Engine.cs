@@ -378,9 +378,9 @@ namespace SqlServerStandIn
         }
 
         /// <summary>Calls a procedure; bind gives each parameter's value (or none, for its default).</summary>
-        public object Call(string name, Func<ProcedureParameter, int, (bool Has, object Value)> bind, out Frame frame)
+        public object Call(string name, Func<ProcedureParameter, int, (bool Has, object Value)> bind, out Frame frame, out ProcedureStatementBody proc)
         {
-            var proc = Module(name) as ProcedureStatementBody ?? throw new StandInException("'" + name + "' is not a procedure.");
+            proc = Module(name) as ProcedureStatementBody ?? throw new StandInException("'" + name + "' is not a procedure.");
             var f = frame = new Frame();
             for (int i = 0; i < proc.Parameters.Count; i++)
             {
@@ -417,20 +417,17 @@ namespace SqlServerStandIn
                 return;
             }
             var values = args.Select(a => a.ParameterValue is DefaultLiteral ? null : (object)Eval(a.ParameterValue, caller)).ToList();
+            var list = args.ToList();
             var ret = Call(name, (p, i) =>
             {
-                int k = args.ToList().FindIndex(a => a.Variable != null && a.Variable.Name.Equals(p.VariableName.Value, StringComparison.OrdinalIgnoreCase));
+                int k = list.FindIndex(a => a.Variable != null && a.Variable.Name.Equals(p.VariableName.Value, StringComparison.OrdinalIgnoreCase));
                 if (k < 0 && i < args.Count && args[i].Variable == null) k = i;
                 return k >= 0 && !(args[k].ParameterValue is DefaultLiteral) ? (true, values[k]) : (false, null);
-            }, out var frame);
-            var proc = (ProcedureStatementBody)Module(name);
+            }, out var frame, out var proc);
             for (int i = 0; i < args.Count; i++)
             {
                 if (!args[i].IsOutput || !(args[i].ParameterValue is VariableReference target)) continue;
-                var p = args[i].Variable != null
-                    ? proc.Parameters.First(x => x.VariableName.Value.Equals(args[i].Variable.Name, StringComparison.OrdinalIgnoreCase))
-                    : proc.Parameters[i];
-                Assign(caller, target.Name, frame.Vars[p.VariableName.Value].Value);
+                Assign(caller, target.Name, frame.Vars[args[i].Variable?.Name ?? proc.Parameters[i].VariableName.Value].Value);
             }
             if (spec.Variable != null) Assign(caller, spec.Variable.Name, ret);
         }

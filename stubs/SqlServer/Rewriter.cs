@@ -23,7 +23,7 @@ namespace SqlServerStandIn
     {
         static readonly ConcurrentDictionary<Type, PropertyInfo[]> s_props = new ConcurrentDictionary<Type, PropertyInfo[]>();
         static readonly HashSet<string> s_tsqlFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-            { "getdate", "year", "month", "day", "len", "charindex", "datepart", "dateadd", "datediff" };
+            { "getdate", "year", "month", "day", "len", "charindex" };
         static readonly HashSet<string> s_dateParts = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "datepart", "dateadd", "datediff" };
 
         readonly IList<TSqlParserToken> _tokens;

@@ -185,7 +185,7 @@ namespace SqlServerStandIn
                     var par = k >= 0 ? (StandInParameter)_parameters[k] : null;
                     if (par == null || par.Direction == ParameterDirection.ReturnValue) return (false, null);
                     return (true, par.Direction == ParameterDirection.Output ? null : Values.ToStorage(par.Value));
-                }, out var frame);
+                }, out var frame, out _);
                 foreach (StandInParameter p in _parameters)
                 {
                     if (p.Direction == ParameterDirection.ReturnValue) p.Value = Values.FromStorage(ret, typeof(int));
