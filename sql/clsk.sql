@@ -1,4 +1,4 @@
--- Card swipe of requisitions (issue 6): summaries, pending lists, detail and confirmation over 材料单据.
+-- Card swipe of requisitions: summaries, pending lists, detail and confirmation over 材料单据.
 -- 料单状态: 1 being edited, 2 waiting for a swipe, 3 swiped (占用, not yet issued), 4 issued (消耗).
 -- Summaries and pending lists leave out requisitions still being edited; amounts are 计划金额.
 CREATE PROCEDURE wl_刷卡_材料费汇总

@@ -1,4 +1,4 @@
--- Labour protection card swipe, ledgers and consumption report (issue 5).
+-- Labour protection card swipe, ledgers and consumption report.
 -- Goods a job type is given (LBB劳保物资结存) are taken as 是否限量 = 1 rows against that quantity;
 -- unrestricted goods (LBB劳保物资.受限 = 0) are bought from the money balance (LBB劳保金额结存) as
 -- 是否限量 = 0 rows. A swipe writes a 材料单据 in state 3 (swiped, not issued) that holds ("占用")

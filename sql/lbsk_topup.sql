@@ -1,4 +1,4 @@
--- Labour protection top-up, adjustment, initialisation (issue 4)
+-- Labour protection top-up, adjustment, initialisation
 
 CREATE TABLE SYS流水号 (
     别名 varchar(100) NOT NULL PRIMARY KEY,
@@ -60,7 +60,8 @@ GO
 -- type / one employee) with every money and goods cycle that falls due up to the month of
 -- @充值到年月. A cycle is due first in the month of the later of its 开始使用日期 and the employee's
 -- 劳保初始日期/劳保工种变动初始日期, then every 充值周期 months after the last credited month kept in
--- the 充值状态 tables, so no cycle is credited twice. Goods cycles are the quantity-limited ones of
+-- the 充值状态 tables, so no cycle is credited twice. Employees with neither date (not yet
+-- initialised) get nothing. Goods cycles are the quantity-limited ones of
 -- enabled materials. With 选择金额周期/选择物资周期 and a batch above 0, only the per-employee cycles
 -- staged in LBBTP设置金额周期/LBBTP设置物资周期 of that batch count. @只预览 = 1 (used by
 -- WL_刷卡_劳保充值_预览) returns the rows it would credit and writes nothing.
@@ -95,7 +96,7 @@ BEGIN
         CASE WHEN 劳保工种变动初始日期 IS NULL OR 劳保初始日期 > 劳保工种变动初始日期
              THEN 劳保初始日期 ELSE 劳保工种变动初始日期 END
     FROM 职工
-    WHERE ISNULL(劳保工种, '') <> ''
+    WHERE ISNULL(劳保工种, '') <> '' AND (劳保初始日期 IS NOT NULL OR 劳保工种变动初始日期 IS NOT NULL)
       AND (@全矿职工充值 = 1 OR @选择职工充值 = 1 OR @部门职工充值 = 1 OR @工种职工充值 = 1 OR @单个职工充值 = 1)
       AND (@全矿职工充值 = 1 OR (
                (@选择职工充值 = 0 OR 职工编码 IN (SELECT 职工编码 FROM LBBTP选择职工 WHERE 批次 = @批次))
@@ -135,13 +136,16 @@ BEGIN
     UPDATE #周期 SET 下次日期 = CONVERT(datetime, LEFT(CONVERT(varchar(8), 起始日期, 112), 6) + '01')
     WHERE 下次日期 IS NULL AND 起始日期 IS NOT NULL
 
-    -- One row per due month.
-    CREATE TABLE #明细 (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, 周期ID int, 所属日期 datetime)
+    -- One row per due month, numbered in the order employee, month, cycle so the ledgers run by date.
+    CREATE TABLE #到期 (周期ID int, 所属日期 datetime)
     WHILE EXISTS (SELECT 1 FROM #周期 WHERE 下次日期 <= @到)
     BEGIN
-        INSERT INTO #明细 (周期ID, 所属日期) SELECT ID, 下次日期 FROM #周期 WHERE 下次日期 <= @到 ORDER BY ID
+        INSERT INTO #到期 (周期ID, 所属日期) SELECT ID, 下次日期 FROM #周期 WHERE 下次日期 <= @到
         UPDATE #周期 SET 最后日期 = 下次日期, 下次日期 = DATEADD(month, 充值周期, 下次日期) WHERE 下次日期 <= @到
     END
+    CREATE TABLE #明细 (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, 周期ID int, 所属日期 datetime)
+    INSERT INTO #明细 (周期ID, 所属日期) SELECT d.周期ID, d.所属日期 FROM #到期 AS d INNER JOIN #周期 AS c ON c.ID = d.周期ID
+    ORDER BY c.职工编码, d.所属日期, c.充值周期, d.周期ID
 
     IF @只预览 = 1
     BEGIN

@@ -5,7 +5,7 @@ using DorleNix.Common.BELNEREN.LBSK;
 using DorleNix.DataAccess.BELNEREN.LBSK;
 using Xunit;
 
-/// <summary>Issue 9: 劳保工种 (查询、保存、编码重复) and 劳保充值's employee search, on the shared seed data.</summary>
+/// <summary>劳保工种 (查询、保存、编码重复) and 劳保充值's employee search, on the shared seed data.</summary>
 public class BasicTests : IClassFixture<DbFixture>
 {
     private readonly DbFixture f;

@@ -8,7 +8,7 @@ using Xunit;
 using FYLY = DorleNix.DataAccess.BELNEREN.CLSK_FYLY;
 using FYLY_OLD = DorleNix.DataAccess.BELNEREN.CLSK_FYLY_OLD;
 
-/// <summary>料单刷卡与直领物资（issue 6）：参数、材料费/费用来源汇总、待刷卡、明细、确认与退回，直领物资的保存与查询。</summary>
+/// <summary>料单刷卡与直领物资：参数、材料费/费用来源汇总、待刷卡、明细、确认与退回，直领物资的保存与查询。</summary>
 public class ClskTests : IClassFixture<DbFixture>
 {
     private readonly DbFixture f;

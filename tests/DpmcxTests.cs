@@ -7,7 +7,7 @@ using DPM = DorleNix.DataAccess.BELNEREN.DPMCX;
 using GR = DorleNix.DataAccess.BELNEREN.GRSKCX;
 using OLD = DorleNix.DataAccess.BELNEREN.DPMCX_OLD;
 
-/// <summary>Issue 8: wall displays (DPMCX, DPMCX_OLD), safety display (DPMCX_AQ) and personal income (GRSKCX).</summary>
+/// <summary>wall displays (DPMCX, DPMCX_OLD), safety display (DPMCX_AQ) and personal income (GRSKCX).</summary>
 public class DpmcxTests : IClassFixture<DbFixture>
 {
     private readonly DbFixture f;

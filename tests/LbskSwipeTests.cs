@@ -9,7 +9,7 @@ using DorleNix.DataAccess.BELNEREN.LBSK.Select;
 using Xunit;
 
 /// <summary>
-/// 劳保刷卡、台账、结余、充值状态、劳保物资与选择窗体（issue 5）。每个测试用自己的职工、部门与工种编码。
+/// 劳保刷卡、台账、结余、充值状态、劳保物资与选择窗体。每个测试用自己的职工、部门与工种编码。
 /// </summary>
 public class LbskSwipeTests : IClassFixture<DbFixture>
 {

@@ -6,7 +6,7 @@ using DorleNix.Common.BELNEREN.LBSK;
 using DorleNix.DataAccess.BELNEREN.LBSK;
 using Xunit;
 
-/// <summary>Issue 4: 劳保充值 (选择职工、周期、预览、充值、调整、流水号、职工工种), 劳保初始化, 工种金额/物资充值周期.
+/// <summary>劳保充值 (选择职工、周期、预览、充值、调整、流水号、职工工种), 劳保初始化, 工种金额/物资充值周期.
 /// Each test makes its own job type (T?) and employees, so tests of the class do not touch each other's rows.</summary>
 public class LbskTopUpTests : IClassFixture<DbFixture>
 {
@@ -139,31 +139,37 @@ public class LbskTopUpTests : IClassFixture<DbFixture>
     public void 充值_到期入账_重复与未到期不入账()
     {
         // employee starts 2024-03-15, after the cycles' start: due months count from March
-        fn工种("TA", "掘进工", new DateTime(2024, 3, 15), "TA01");
+        fn工种("TA", "掘进工", new DateTime(2024, 3, 15), "TA01", "TA02");
+        f.Sql("UPDATE 职工 SET 劳保初始日期 = NULL WHERE 职工编码 = 'TA02'");
         fn金额周期("TA", 1, 50m, new DateTime(2024, 1, 1));
-        fn金额周期("TA", 6, 100m, new DateTime(2024, 1, 1));
+        fn金额周期("TA", 3, 100m, new DateTime(2024, 1, 1));
         fn物资周期("TA", "M002", 1, 3, 1m, new DateTime(2024, 1, 1));
         fn物资周期("TA", "M001", 0, 1, 5m, new DateTime(2024, 1, 1));
 
         fn充值单个("TA01", new DateTime(2024, 6, 20));
-        // money: 1-month cycle Mar..Jun (4 x 50) + 6-month cycle Mar (100); goods: M002 Mar and Jun
-        Assert.Equal(300m, fn金额结存("TA01"));
+        // money: 1-month cycle Mar..Jun (4 x 50) + 3-month cycle Mar, Jun (2 x 100); goods: M002 Mar and Jun
+        Assert.Equal(400m, fn金额结存("TA01"));
         Assert.Equal(2m, fn物资结存("TA01", "M002"));
         Assert.Equal(0, fn计数("LBB劳保物资结存", "职工编码 = 'TA01' AND 材料编码 = 'M001'"));
-        Assert.Equal(5, fn计数("LBB劳保金额台账", "职工编码 = 'TA01' AND 类型 = '10' AND 出入类型 = 1"));
+        // the ledger runs in date order, its balance with it
+        Assert.Equal(new[] { "3|50|50", "3|100|150", "4|50|200", "5|50|250", "6|50|300", "6|100|400" }, fn查("SELECT MONTH(充值周期所属日期), 金额, 结存金额 FROM LBB劳保金额台账 WHERE 职工编码 = 'TA01' AND 类型 = '10' AND 出入类型 = 1 ORDER BY ID")
+            .Rows.Cast<DataRow>().Select(fn串).ToArray());
         Assert.Equal(new[] { "3|1|1|1", "6|1|2|1" }, fn查("SELECT MONTH(充值周期所属日期), 数量, 结存数量, 是否受限物资 FROM LBB劳保物资台账 WHERE 职工编码 = 'TA01' ORDER BY ID")
             .Rows.Cast<DataRow>().Select(fn串).ToArray());
         // last credited month per cycle
-        Assert.Equal(new[] { "1|6", "6|3" }, fn查("SELECT 充值周期, MONTH(最新充值日期) FROM LBB劳保金额充值状态 WHERE 职工编码 = 'TA01' ORDER BY 充值周期").Rows.Cast<DataRow>().Select(fn串).ToArray());
+        Assert.Equal(new[] { "1|6", "3|6" }, fn查("SELECT 充值周期, MONTH(最新充值日期) FROM LBB劳保金额充值状态 WHERE 职工编码 = 'TA01' ORDER BY 充值周期").Rows.Cast<DataRow>().Select(fn串).ToArray());
         Assert.Equal(new DateTime(2024, 6, 1), fn日期("SELECT 最新充值日期 FROM LBB劳保物资充值状态 WHERE 职工编码 = 'TA01' AND 材料编码 = 'M002'"));
 
         fn充值单个("TA01", new DateTime(2024, 6, 20));
-        Assert.Equal(300m, fn金额结存("TA01"));
-        Assert.Equal(5, fn计数("LBB劳保金额台账", "职工编码 = 'TA01'"));
-
-        // August: only the monthly cycle is due (Jul, Aug); the 6-month (Sep) and goods (Sep) cycles are not
-        fn充值单个("TA01", new DateTime(2024, 8, 1));
         Assert.Equal(400m, fn金额结存("TA01"));
+        Assert.Equal(6, fn计数("LBB劳保金额台账", "职工编码 = 'TA01'"));
+        // never initialised: nothing
+        fn充值单个("TA02", new DateTime(2024, 6, 20));
+        Assert.Equal(0, fn计数("LBB劳保金额台账", "职工编码 = 'TA02'") + fn计数("LBB劳保物资台账", "职工编码 = 'TA02'"));
+
+        // August: only the monthly cycle is due (Jul, Aug); the 3-month (Sep) and goods (Sep) cycles are not
+        fn充值单个("TA01", new DateTime(2024, 8, 1));
+        Assert.Equal(500m, fn金额结存("TA01"));
         Assert.Equal(2m, fn物资结存("TA01", "M002"));
         Assert.Equal(2, fn计数("LBB劳保物资台账", "职工编码 = 'TA01'"));
     }

@@ -7,7 +7,7 @@ using DorleNix.DataAccess.BELNEREN.SCHCX_OLD;
 using DorleNix.DataAccess.BELNEREN.SCHSK;
 using Xunit;
 
-/// <summary>市场化结算（issue 7）：导航按钮、部门明细申请、确认/退回、市场化刷卡查询与确认结算、链式对方部门。</summary>
+/// <summary>市场化结算：导航按钮、部门明细申请、确认/退回、市场化刷卡查询与确认结算、链式对方部门。</summary>
 public class SchskTests : IClassFixture<DbFixture>
 {
     private readonly DbFixture f;

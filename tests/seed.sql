@@ -1,4 +1,4 @@
--- Shared seed data for every test class (see CONTEXT: "Shared seed data"). Module tests add their own rows.
+-- Shared seed data for every test class. Module tests add their own rows.
 INSERT INTO 部门 (部门编码, 部门名称, 级别, 末级, 禁用, 是否核算) VALUES ('01', '综采一队', 1, 1, 0, 1)
 INSERT INTO 部门 (部门编码, 部门名称, 级别, 末级, 禁用, 是否核算) VALUES ('02', '机电二队', 1, 1, 0, 1)
 INSERT INTO LBB劳保工种 (劳保工种编码, 劳保工种名称, 序号, 查询码, 禁用) VALUES ('GZ01', '井下工', 1, 'JXG', 0)
