@@ -134,7 +134,7 @@ BEGIN
                 WHERE sz.批次 = @物资周期批次 AND sz.职工编码 = zg.职工编码 AND sz.材料编码 = zq.材料编码))
     -- Never credited before: the first due month is the month of the start date.
     UPDATE #周期 SET 下次日期 = CONVERT(datetime, LEFT(CONVERT(varchar(8), 起始日期, 112), 6) + '01')
-    WHERE 下次日期 IS NULL AND 起始日期 IS NOT NULL
+    WHERE 下次日期 IS NULL
 
     -- One row per due month, numbered in the order employee, month, cycle so the ledgers run by date.
     CREATE TABLE #到期 (周期ID int, 所属日期 datetime)
