@@ -69,7 +69,13 @@ namespace Pub.DataAccessBase
 
         public void FillDataSetBySql(DataSet ds, string tableName, string sql)
         {
-            fn执行(sql, CommandType.Text, null, v_命令 =>
+            FillDataSetBySql(ds, tableName, sql, null);
+        }
+
+        /// <summary>带参数的查询：ps 中的值按名称（带不带 @ 均可）传入 sql。</summary>
+        public void FillDataSetBySql(DataSet ds, string tableName, string sql, DbParameters ps)
+        {
+            fn执行(sql, CommandType.Text, ps, v_命令 =>
             {
                 DbDataAdapter v_适配器 = fn适配器(v_命令);
                 v_适配器.Fill(ds, tableName);

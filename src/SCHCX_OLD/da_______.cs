@@ -6,6 +6,7 @@ using System.Text;
 
 using DorleNix.Common.BELNEREN.SCHCX_OLD;
 using Pub.DataAccess;
+using Pub.DataAccessBase;
 using Pub;
 
 namespace DorleNix.DataAccess.BELNEREN.SCHCX_OLD {
@@ -211,6 +212,7 @@ select
     bool bol是否查询派生, int v_派生, 
     bool bol是否查询部门收支,string v_部门收支_部门编码,bool v_部门收支_是否查询收入,bool v_部门收支_是否查询支出) {
             StringBuilder sbSql = new StringBuilder();
+            DbParameters ps = new DbParameters();
             try {
                 sbSql.Append(@"
  SELECT 
@@ -261,7 +263,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 }
                 if (bol是否查询部门编码) {
                     if (v_部门编码.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.部门编码 " + v_部门编码 + " ");
+                        sbSql.Append(" AND BMMXSQ.部门编码 " + fnLIKE条件(ps, "部门编码", v_部门编码) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.部门编码='" + v_部门编码.Replace("'", "''") + "'");
                     }
@@ -269,7 +271,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 }
                 if (bol是否查询工程编码) {
                     if (v_工程编码.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.工程编码 " + v_工程编码 + " ");
+                        sbSql.Append(" AND BMMXSQ.工程编码 " + fnLIKE条件(ps, "工程编码", v_工程编码) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.工程编码='" + v_工程编码.Replace("'", "''") + "'");
                     }
@@ -277,7 +279,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 }
                 if (bol是否查询单据编号) {
                     if (v_单据编号.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.单据编号 " + v_单据编号 + " ");
+                        sbSql.Append(" AND BMMXSQ.单据编号 " + fnLIKE条件(ps, "单据编号", v_单据编号) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.单据编号='" + v_单据编号.Replace("'", "''") + "'");
                     }
@@ -285,7 +287,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 }
                 if (bol是否查询科目编码) {
                     if (v_科目编码.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.科目编码 " + v_科目编码 + " ");
+                        sbSql.Append(" AND BMMXSQ.科目编码 " + fnLIKE条件(ps, "科目编码", v_科目编码) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.科目编码='" + v_科目编码.Replace("'", "''") + "'");
                     }
@@ -293,7 +295,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 }
                 if (bol是否查询对方部门) {
                     if (v_对方部门.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.对方部门 " + v_对方部门 + " ");
+                        sbSql.Append(" AND BMMXSQ.对方部门 " + fnLIKE条件(ps, "对方部门", v_对方部门) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.对方部门='" + v_对方部门.Replace("'", "''") + "'");
                     }
@@ -301,7 +303,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 }
                 if (bol是否查询对方科目) {
                     if (v_对方科目.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.对方科目 " + v_对方科目 + " ");
+                        sbSql.Append(" AND BMMXSQ.对方科目 " + fnLIKE条件(ps, "对方科目", v_对方科目) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.对方科目='" + v_对方科目.Replace("'", "''") + "'");
                     }
@@ -310,7 +312,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
 
                 if (bol是否查询操作员) {
                     if (v_操作员.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.操作员 " + v_操作员 + " ");
+                        sbSql.Append(" AND BMMXSQ.操作员 " + fnLIKE条件(ps, "操作员", v_操作员) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.操作员='" + v_操作员.Replace("'", "''") + "'");
                     }
@@ -319,7 +321,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
 
                 if (bol是否查询来源) {
                     if (v_来源.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.来源 " + v_来源 + " ");
+                        sbSql.Append(" AND BMMXSQ.来源 " + fnLIKE条件(ps, "来源", v_来源) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.来源='" + v_来源.Replace("'", "''") + "'");
                     }
@@ -327,7 +329,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 }
                 if (bol是否查询对方工程) {
                     if (v_对方工程.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.对方工程 " + v_对方工程 + " ");
+                        sbSql.Append(" AND BMMXSQ.对方工程 " + fnLIKE条件(ps, "对方工程", v_对方工程) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.对方工程='" + v_对方工程.Replace("'", "''") + "'");
                     }
@@ -335,7 +337,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 }
                 if (bol是否查询状态) {
                     if (v_状态.ToUpper().IndexOf("LIKE") >= 0) {
-                        sbSql.Append(" AND BMMXSQ.状态 " + v_状态 + " ");
+                        sbSql.Append(" AND BMMXSQ.状态 " + fnLIKE条件(ps, "状态", v_状态) + " ");
                     } else {
                         sbSql.Append(" AND BMMXSQ.状态='" + v_状态.Replace("'", "''") + "'");
                     }
@@ -363,7 +365,7 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
 
 
 
-                DataBase.FillDataSetBySql(dsSource, "部门明细申请", sbSql.ToString());
+                DataBase.FillDataSetBySql(dsSource, "部门明细申请", sbSql.ToString(), ps);
 
 
             }
@@ -371,6 +373,18 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
                 throw ex;
             }
 
+        }
+        /// <summary>
+        /// 查询条件中的 LIKE 表达式（如 like '01%'）：模式作为参数 @v_名称 加入 ps，返回 "LIKE @名称" 或 "NOT LIKE @名称"。
+        /// </summary>
+        private static string fnLIKE条件(DbParameters ps, string v_名称, string v_条件) {
+            int v_位置 = v_条件.ToUpper().IndexOf("LIKE");
+            string v_模式 = v_条件.Substring(v_位置 + 4).Trim();
+            if (v_模式.Length >= 2 && v_模式.StartsWith("'") && v_模式.EndsWith("'")) {
+                v_模式 = v_模式.Substring(1, v_模式.Length - 2).Replace("''", "'");
+            }
+            ps.Add(new DbParameter(v_名称, "nvarchar", 0, ParameterDirection.Input, v_模式));
+            return (v_条件.Substring(0, v_位置).Trim().ToUpper() == "NOT" ? "NOT LIKE @" : "LIKE @") + v_名称;
         }
         public void fn更新部门明细申请(DorleNix.Common.BELNEREN.SCHCX_OLD.Data部门明细申请 source, bool useTransaction) {
             StringBuilder sbSql = new StringBuilder();

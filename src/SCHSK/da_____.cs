@@ -53,7 +53,7 @@ Select
 	a.摘要
 From 部门明细 as a
 	Inner join 科目 as b on a.科目编码=b.科目编码
-    Inner join 部门 as bm on bm.部门编码=a.部门编码
+    Inner join 部门 as bm on bm.部门编码='" + v_部门编码 + @"'
 Where 
 	a.部门编码 like '" + v_部门编码 + @"%'
 	And a.级别<=(bm.级别-1)");
