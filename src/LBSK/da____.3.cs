@@ -265,11 +265,10 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 }
                 DataBase.commitTran();  //提交
             }
-            catch
+            catch (Exception ex)
             {
-                // Errors are swallowed after rollback, so the caller cannot tell whether the undo
-                // happened.
                 DataBase.rollbackTran(); //回滚
+                throw ex;
             }
         }
 
