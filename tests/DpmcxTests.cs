@@ -236,6 +236,26 @@ public class DpmcxTests : IClassFixture<DbFixture>
     }
 
     [Fact]
+    public void Aq统计安全隐患记录_多于十组时取条目最多的十组()
+    {
+        var da = new AQ.da大屏幕();
+        安全隐患数据(false);
+        // 地理位置 99 的记录：描述 A0…A9 各 1 条，Z 有 3 条。
+        foreach (string v_描述 in Enumerable.Range(0, 10).Select(i => "A" + i).Concat(Enumerable.Repeat("Z", 3)))
+            f.Sql("INSERT INTO AQA安全隐患记录 (隐患详细描述, 地理位置, 量化指数总额, 服务费总额) VALUES (@p0, 99, 1, 1)", v_描述);
+        try
+        {
+            DataTable t = da.fn统计AQA安全隐患记录("隐患描述", "新开单", " AND _AQAYHJL.地理位置=99 ", false).Tables[0];
+            Assert.Equal(10, t.Rows.Count);
+            Assert.Equal(("Z", 3), ((string)t.Rows[0]["隐患描述"], Convert.ToInt32(t.Rows[0]["条目"])));
+        }
+        finally
+        {
+            X("DELETE FROM AQA安全隐患记录 WHERE 地理位置=99");
+        }
+    }
+
+    [Fact]
     public void Aq个人与部门罚款汇总_扣除与总额按同一条件()
     {
         var da = new AQ.da大屏幕();

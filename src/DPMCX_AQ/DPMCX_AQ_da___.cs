@@ -141,6 +141,7 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX_AQ
                     GROUP BY 
                     ");
             sbSQL.AppendLine(vGroupByString);
+            sbSQL.AppendLine("ORDER BY COUNT(1) DESC");
 
             return this.DataBase.GetDataSetBySql(sbSQL.ToString(), "汇总统计");
 
