@@ -123,6 +123,13 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         Assert.Contains("数据已在其他地方修改", ex.Message);
         Assert.Equal(2, Q("SELECT ID FROM 材料单据 WHERE 职工编码 = 'SW01'").Rows.Count);
 
+        // 撤销时数据库出错（连不上）：错误报给调用方，单据都还在。
+        string v_连接 = Pub.DataAccessBase.DataBase.ConnectionString;
+        Pub.DataAccessBase.DataBase.ConnectionString = "Data Source=" + System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), "无.db");
+        try { Assert.ThrowsAny<Exception>(() => da.fn撤销劳保刷卡(ds)); }
+        finally { Pub.DataAccessBase.DataBase.ConnectionString = v_连接; }
+        Assert.Equal(2, Q("SELECT ID FROM 材料单据 WHERE 职工编码 = 'SW01'").Rows.Count);
+
         // 撤销只删除未记帐的刷卡单据。
         X("UPDATE 材料单据 SET 记帐标志 = 1 WHERE 职工编码 = 'SW01' AND 费用编码 = 'M001'");
         da.fn撤销劳保刷卡(ds);
@@ -426,6 +433,13 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         DataSet mx = new DataSet();
         da.fn查看明细(mx, Pub.DateTimeEx.NullDateTime, Pub.DateTimeEx.NullDateTime, "01", "M001");
         Assert.Equal(new[] { "T12-1", "T12-2", "T12-6" }, C(mx.Tables["查询明细"], "单据编号"));
+        // 客户端的日期格式（日/月/年）与服务器不同：仍按所选的起止日期筛选，含结束日当天。
+        CultureInfo v_文化 = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+        DataSet mx2 = new DataSet();
+        try { da.fn查看明细(mx2, new DateTime(2024, 5, 1), new DateTime(2024, 5, 31), "01", "M001"); }
+        finally { CultureInfo.CurrentCulture = v_文化; }
+        Assert.Equal(new[] { "T12-1", "T12-2" }, C(mx2.Tables["查询明细"], "单据编号"));
     }
 
     [Fact]

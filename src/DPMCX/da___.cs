@@ -37,10 +37,9 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX
             try
             {
                 StringBuilder strBufferSql = new StringBuilder();
-                // The date is formatted with the current culture's default DateTime text, so the
-                // server has to be able to parse that format. The int flag is sent as a quoted
-                // string.
-                strBufferSql.Append(" EXEC sp_DPM_材料查询_领导查询_按部门 '" + v_当前日期 + "','"+v_是否生成合计+"'");
+                // The date goes in as ISO 8601 text (yyyy-MM-ddTHH:mm:ss), which the server reads
+                // the same under any language. The int flag is sent as a quoted string.
+                strBufferSql.Append(" EXEC sp_DPM_材料查询_领导查询_按部门 '" + v_当前日期.ToString("s") + "','"+v_是否生成合计+"'");
                 DataSet dataSetResult = DataBase.GetDataSetBySql(strBufferSql.ToString(), "材料查询_领导查询_按部门");
                 return dataSetResult;
             }

@@ -181,10 +181,9 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX_OLD
             {
                 StringBuilder v_strSql = new StringBuilder();
            
-                // The date is written with the current culture's DateTime.ToString. SQL Server
-                // must be able to parse that format, or the comparison fails or matches the wrong
-                // period.
-                v_strSql.Append("select 年,月 from 月结期间  WITH(NOLOCK)  WHERE 起始日期<='" + v_当前日期 + "' and 结束日期>='" + v_当前日期 + "'");
+                // The date is written as ISO 8601 text (yyyy-MM-ddTHH:mm:ss), which SQL Server
+                // reads the same under any language.
+                v_strSql.Append("select 年,月 from 月结期间  WITH(NOLOCK)  WHERE 起始日期<='" + v_当前日期.ToString("s") + "' and 结束日期>='" + v_当前日期.ToString("s") + "'");
                 // Exactly one period is expected to cover the date. When none does, Rows[0]
                 // throws. When several do, the first row returned is used.
                 return DataBase.GetDataSetBySql(v_strSql.ToString(), "参数").Tables[0].Rows[0];

@@ -102,8 +102,8 @@ namespace DorleNix.DataAccess.BELNEREN.GRSKCX
 			                            ON RZ.部门编码 = XS.部门编码 AND RZ.职工编码 = XS.职工编码
 	                            WHERE 1=1 
                             --		AND RZ.收入 IS NOT NULL			--只要有记录，就显示，便于删除不应存在的记录
-		                            AND RZ.日期 >= '" + v_开始日期 + @"'
-		                            AND RZ.日期 < '" + v_结束日期 + @"'");
+		                            AND RZ.日期 >= '" + v_开始日期.ToString("yyyy-MM-dd") + @"'
+		                            AND RZ.日期 < '" + v_结束日期.ToString("yyyy-MM-dd") + @"'");
 
 
 

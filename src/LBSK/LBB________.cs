@@ -350,10 +350,8 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
 
             if (v_bol出生日期)
             {
-                // The date is turned into text with the current culture's default format, and SQL
-                // Server parses that text; equality also needs the stored time part to match
-                // exactly.
-                v_sbsql.Append(" AND ZG.出生日期 = '" + v_Date出生日期 + "'");
+                // Only the date part is compared, as yyyy-MM-dd text.
+                v_sbsql.Append(" AND ZG.出生日期 = '" + v_Date出生日期.ToString("yyyy-MM-dd") + "'");
             }
 
             if (v_bol毕业学校)
@@ -417,23 +415,23 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             if (v_bol开始使用日期)
             {
                 // Widens the start bound to the first of its month: 2023-03-17 becomes 2023-03-01.
-                v_sbsql.Append(" AND WZZQ.开始使用日期 >= '" + new DateTime(v_dt开始使用日期.Year, v_dt开始使用日期.Month,1) + "' ");
+                v_sbsql.Append(" AND WZZQ.开始使用日期 >= '" + new DateTime(v_dt开始使用日期.Year, v_dt开始使用日期.Month,1).ToString("yyyy-MM-dd") + "' ");
             }
             if (v_bol结束使用日期)
             {
                 // Exclusive upper bound at the first day of the following month: 2023-03-17 gives
                 // "< 2023-04-01", which includes every time on 31 March.
-                v_sbsql.Append(" AND WZZQ.开始使用日期 < '" + new DateTime(v_dt结束使用日期.Year, v_dt结束使用日期.Month, DateTime.DaysInMonth(v_dt结束使用日期.Year, v_dt结束使用日期.Month)).AddDays(1) + "' ");
+                v_sbsql.Append(" AND WZZQ.开始使用日期 < '" + new DateTime(v_dt结束使用日期.Year, v_dt结束使用日期.Month, DateTime.DaysInMonth(v_dt结束使用日期.Year, v_dt结束使用日期.Month)).AddDays(1).ToString("yyyy-MM-dd") + "' ");
             }
             if (v_bol开始充值日期)
             {
                 // Same month widening as the usage-date bounds, here applied to the latest issue
                 // date.
-                v_sbsql.Append(" AND WZZT.最新充值日期 >= '" + new DateTime(v_dt开始充值日期.Year, v_dt开始充值日期.Month, 1) + "' ");
+                v_sbsql.Append(" AND WZZT.最新充值日期 >= '" + new DateTime(v_dt开始充值日期.Year, v_dt开始充值日期.Month, 1).ToString("yyyy-MM-dd") + "' ");
             }
             if (v_bol结束充值日期)
             {
-                v_sbsql.Append(" AND WZZT.最新充值日期 < '" + new DateTime(v_dt结束充值日期.Year, v_dt结束充值日期.Month, DateTime.DaysInMonth(v_dt结束充值日期.Year, v_dt结束充值日期.Month)).AddDays(1) + "' ");
+                v_sbsql.Append(" AND WZZT.最新充值日期 < '" + new DateTime(v_dt结束充值日期.Year, v_dt结束充值日期.Month, DateTime.DaysInMonth(v_dt结束充值日期.Year, v_dt结束充值日期.Month)).AddDays(1).ToString("yyyy-MM-dd") + "' ");
             }
             if (v_bol备注)
             {

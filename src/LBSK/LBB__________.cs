@@ -252,13 +252,13 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             // The null-date sentinel means no lower bound.
             if (v_dt开始日期 != DateTimeEx.NullDateTime)
             {
-                v_sbSql.Append(" AND 发放日期 >= '" + v_dt开始日期 + @"' ");
+                v_sbSql.Append(" AND 发放日期 >= '" + v_dt开始日期.ToString("yyyy-MM-dd") + @"' ");
             }
             if (v_dt结束日期 != DateTimeEx.NullDateTime)
             {
                 // Adding a day makes the end date inclusive: an end of 2023-03-31 gives "<
-                // 2023-04-01". Dates are embedded as culture-formatted text.
-                v_sbSql.Append(" AND 发放日期 < '" + v_dt结束日期.AddDays(1) + @"' ");
+                // 2023-04-01". Dates are embedded as yyyy-MM-dd text.
+                v_sbSql.Append(" AND 发放日期 < '" + v_dt结束日期.AddDays(1).ToString("yyyy-MM-dd") + @"' ");
             }
             v_sbSql.Append(" ORDER BY 发放日期 ");
 

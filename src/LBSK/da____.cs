@@ -323,10 +323,8 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             }
             if (v_bol出生日期)
             {
-                // The date goes in through DateTime's default string form under the current
-                // culture and includes the time part, so an equality match needs the stored birth
-                // date to hold the same time of day.
-                v_strBulider.Append(" and zg.出生日期 ='" + v_Date出生日期 + "'");
+                // Only the date part is compared, as yyyy-MM-dd text.
+                v_strBulider.Append(" and zg.出生日期 ='" + v_Date出生日期.ToString("yyyy-MM-dd") + "'");
             }
 
             if (v_bol毕业学校)
@@ -442,10 +440,9 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
 
             System.Text.StringBuilder v_strBulider = new StringBuilder();
 
-            // The year-month goes in as DateTime's default string under the current culture, so
-            // the stored procedure has to be able to read that format.
+            // The year-month goes in as yyyy-MM-dd text; the procedure uses its year and month.
             v_strBulider.Append
-            (@" exec dbo.WL_刷卡_劳保充值 '" + v_Date充值到年月 + @"',
+            (@" exec dbo.WL_刷卡_劳保充值 '" + v_Date充值到年月.ToString("yyyy-MM-dd") + @"',
                             " + Pub.ConvertEx.ToString(v_bol物资充值 ? "1" : "0") + "," + Pub.ConvertEx.ToString(v_bol金额充值 ? "1" : "0") + "," + v_int批次 + ",'" + fn转义(v_str类别) + "','" + fn转义(v_str操作员) + "'," +
                               Pub.ConvertEx.ToString(v_bol选择金额周期 ? "1" : "0") + "," + v_int金额周期批次 + "," + Pub.ConvertEx.ToString(v_bol选择物资周期 ? "1" : "0") + "," + v_int物资周期批次 + "," +
                               Pub.ConvertEx.ToString(v_bol全矿职工充值 ? "1" : "0") + "," + Pub.ConvertEx.ToString(v_bol选择职工充值 ? "1" : "0") + "," + Pub.ConvertEx.ToString(v_bol部门职工充值 ? "1" : "0") + ",'" + fn转义(v_str部门编码) + "'," +
@@ -544,7 +541,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             System.Text.StringBuilder v_strBulider = new StringBuilder();
 
             v_strBulider.Append
-            (@" exec dbo.WL_刷卡_劳保充值_预览 '" + v_Date充值到年月 + @"',
+            (@" exec dbo.WL_刷卡_劳保充值_预览 '" + v_Date充值到年月.ToString("yyyy-MM-dd") + @"',
                             " + Pub.ConvertEx.ToString(v_bol物资充值 ? "1" : "0") + "," + Pub.ConvertEx.ToString(v_bol金额充值 ? "1" : "0") + "," + v_int批次 + ",'" + fn转义(v_str类别) + "','" + fn转义(v_str操作员) + "'," +
                               Pub.ConvertEx.ToString(v_bol选择金额周期 ? "1" : "0") + "," + v_int金额周期批次 + "," + Pub.ConvertEx.ToString(v_bol选择物资周期 ? "1" : "0") + "," + v_int物资周期批次 + "," +
                               Pub.ConvertEx.ToString(v_bol全矿职工充值 ? "1" : "0") + "," + Pub.ConvertEx.ToString(v_bol选择职工充值 ? "1" : "0") + "," + Pub.ConvertEx.ToString(v_bol部门职工充值 ? "1" : "0") + ",'" + fn转义(v_str部门编码) + "'," +

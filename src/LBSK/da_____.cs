@@ -296,7 +296,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
 
             if (v_bol出生日期)
             {
-                sb.Append(" and zg.出生日期 ='" + v_Date出生日期 + "'");
+                sb.Append(" and zg.出生日期 ='" + v_Date出生日期.ToString("yyyy-MM-dd") + "'");
             }
 
             if (v_bol毕业学校)

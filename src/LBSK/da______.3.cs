@@ -271,10 +271,9 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
 
             if (v_bol出生日期)
             {
-                // The date is written with the current culture's DateTime.ToString, so the
-                // database must be able to parse that text. It is an exact match, so a stored time
-                // part other than midnight will not match.
-                sb.Append(" AND ZG.出生日期 = '" + v_Date出生日期 + "'");
+                // Only the date part is compared, as yyyy-MM-dd text; it is an exact match, so a
+                // stored time part other than midnight will not match.
+                sb.Append(" AND ZG.出生日期 = '" + v_Date出生日期.ToString("yyyy-MM-dd") + "'");
             }
 
             if (v_bol毕业学校)

@@ -314,10 +314,8 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
 
             if (v_bol出生日期)
             {
-                // The DateTime is formatted with the current culture's ToString. The server must
-                // read that format, and the time part is included, so only exact date-time values
-                // match.
-                v_sb.Append(" AND ZG.出生日期 = '" + v_Date出生日期 + "'");
+                // Only the date part is compared, as yyyy-MM-dd text.
+                v_sb.Append(" AND ZG.出生日期 = '" + v_Date出生日期.ToString("yyyy-MM-dd") + "'");
             }
 
             if (v_bol毕业学校)

@@ -308,7 +308,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
 
             if (v_bol出生日期)
             {
-                v_sb.Append(" AND ZG.出生日期 = '" + v_Date出生日期 + "'");
+                v_sb.Append(" AND ZG.出生日期 = '" + v_Date出生日期.ToString("yyyy-MM-dd") + "'");
             }
 
             if (v_bol毕业学校)
@@ -353,7 +353,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             {
                 // The start of the range is moved to the first of its month. For example,
                 // 2020-03-17 becomes 2020-03-01 00:00.
-                v_sb.Append(" AND JEZQ.开始使用日期 >= '" + new DateTime(v_dt开始使用日期.Year, v_dt开始使用日期.Month, 1) + "' ");
+                v_sb.Append(" AND JEZQ.开始使用日期 >= '" + new DateTime(v_dt开始使用日期.Year, v_dt开始使用日期.Month, 1).ToString("yyyy-MM-dd") + "' ");
             }
 
             if (v_bol结束使用日期)
@@ -361,19 +361,18 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 // The end of the range covers the whole month. It takes the last day and adds one,
                 // then uses a strict less-than. For example, February 2024 gives day 29 + 1 =
                 // 2024-03-01, so every time on Feb 29 is included.
-                v_sb.Append(" AND JEZQ.开始使用日期 < '" + new DateTime(v_dt结束使用日期.Year, v_dt结束使用日期.Month, DateTime.DaysInMonth(v_dt结束使用日期.Year, v_dt结束使用日期.Month)).AddDays(1) + "' ");
+                v_sb.Append(" AND JEZQ.开始使用日期 < '" + new DateTime(v_dt结束使用日期.Year, v_dt结束使用日期.Month, DateTime.DaysInMonth(v_dt结束使用日期.Year, v_dt结束使用日期.Month)).AddDays(1).ToString("yyyy-MM-dd") + "' ");
             }
 
             if (v_bol开始充值日期)
             {
-                v_sb.Append(" AND JEZT.最新充值日期 >= '" + new DateTime(v_dt开始充值日期.Year, v_dt开始充值日期.Month, 1) + "' ");
+                v_sb.Append(" AND JEZT.最新充值日期 >= '" + new DateTime(v_dt开始充值日期.Year, v_dt开始充值日期.Month, 1).ToString("yyyy-MM-dd") + "' ");
             }
 
             if (v_bol结束充值日期)
             {
-                // The same month rounding applies to the latest top-up date. The DateTime text
-                // uses the current culture, so the server must be able to read that format.
-                v_sb.Append(" AND JEZT.最新充值日期 < '" + new DateTime(v_dt结束充值日期.Year, v_dt结束充值日期.Month, DateTime.DaysInMonth(v_dt结束充值日期.Year, v_dt结束充值日期.Month)).AddDays(1) + "' ");
+                // The same month rounding applies to the latest top-up date.
+                v_sb.Append(" AND JEZT.最新充值日期 < '" + new DateTime(v_dt结束充值日期.Year, v_dt结束充值日期.Month, DateTime.DaysInMonth(v_dt结束充值日期.Year, v_dt结束充值日期.Month)).AddDays(1).ToString("yyyy-MM-dd") + "' ");
             }
 
             // The disabled filter always applies, with a null flag counted as 0. When v_bol禁用 is

@@ -116,7 +116,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             {
                 // Widens the start bound to the first day of the chosen month.
                 v_dt开始使用日期 = new DateTime(v_dt开始使用日期.Year, v_dt开始使用日期.Month, 1);
-                v_sb.Append(" AND ZQ.开始使用日期 >= '" + v_dt开始使用日期 + "' ");
+                v_sb.Append(" AND ZQ.开始使用日期 >= '" + v_dt开始使用日期.ToString("yyyy-MM-dd") + "' ");
             }
             if (v_bol结束使用日期)
             {
@@ -128,7 +128,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 v_days = -1;
                 v_days = DateTime.DaysInMonth(v_year, v_month);
                 v_dt结束使用日期 = new DateTime(v_year, v_month, v_days);
-                v_sb.Append(" AND ZQ.开始使用日期 <= '" + v_dt结束使用日期 + "' ");
+                v_sb.Append(" AND ZQ.开始使用日期 <= '" + v_dt结束使用日期.ToString("yyyy-MM-dd") + "' ");
 
             }
             // 禁用/启用 truth table. Both set gives all rows. Only 启用 gives enabled rows, with NULL

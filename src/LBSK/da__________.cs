@@ -197,7 +197,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 // Widens the start bound to the first day of the chosen month, so any day picked
                 // in a month includes the whole month.
                 v_dt开始使用日期 = new DateTime(v_dt开始使用日期.Year, v_dt开始使用日期.Month, 1);
-                iv_sb.Append(" AND ZQ.开始使用日期 >= '" + v_dt开始使用日期 + "' ");
+                iv_sb.Append(" AND ZQ.开始使用日期 >= '" + v_dt开始使用日期.ToString("yyyy-MM-dd") + "' ");
             }
             if (v_bol结束使用日期)
             {
@@ -210,7 +210,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 v_days = -1;
                 v_days = DateTime.DaysInMonth(v_year, v_month);
                 v_dt结束使用日期 = new DateTime(v_year, v_month, v_days);
-                iv_sb.Append(" AND ZQ.开始使用日期 <= '" + v_dt结束使用日期 + "' ");
+                iv_sb.Append(" AND ZQ.开始使用日期 <= '" + v_dt结束使用日期.ToString("yyyy-MM-dd") + "' ");
 
             }
             if (v_bol备注)

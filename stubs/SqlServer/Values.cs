@@ -16,15 +16,12 @@ namespace SqlServerStandIn
         };
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        /// <summary>A text that is a date (ISO forms, or a DateTime printed with the current or invariant culture).</summary>
+        /// <summary>A text that is a date (ISO forms, or month/day/year as a us_english server reads it; never the client's culture).</summary>
         internal static bool TryDate(string s, out DateTime d)
         {
             s = s.Trim();
             if (DateTime.TryParseExact(s, s_dateFormats, Inv, DateTimeStyles.None, out d)) return true;
-            foreach (var c in new[] { CultureInfo.CurrentCulture, Inv })
-                if (DateTime.TryParseExact(s, new[] { c.DateTimeFormat.ShortDatePattern + " " + c.DateTimeFormat.LongTimePattern, c.DateTimeFormat.ShortDatePattern }, c, DateTimeStyles.None, out d))
-                    return true;
-            return false;
+            return DateTime.TryParseExact(s, new[] { Inv.DateTimeFormat.ShortDatePattern + " " + Inv.DateTimeFormat.LongTimePattern, Inv.DateTimeFormat.ShortDatePattern }, Inv, DateTimeStyles.None, out d);
         }
 
         /// <summary>A .NET value as SQLite stores it.</summary>
