@@ -183,7 +183,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         fn台账("SW04", null, 2, 30, "2024-04-10 15:00:00");
         object v_单据ID = fn单据("T4-1", "S04", "SW04", "M002", 2, 240, 4, "2024-04-10 15:00:00");
         fn单据("T4-2", "S04", "SW04", "M002", 1, 120, 3, "2024-04-12 09:00:00");
-        fn台账("SW04", "M002", 1, 5, "2024-03-05 10:00:00");
+        fn台账("SW04", "M002", 1, 5.5m, "2024-03-05 10:00:00");
         fn台账("SW04", "M002", 2, 2, "2024-04-10 15:00:00", v_单据ID);
         fn结存("SW04", "M002", 3m);
         fn结存("SW04", 70m);
@@ -198,6 +198,7 @@ public class LbskSwipeTests : IClassFixture<DbFixture>
         DataTable wz = da.fn查询物资台账(true, "SW04", false, "", true, false, false, true, "M002", false, "", false, 0, 0, false, d0, false, d0).Tables[0];
         Assert.Equal(new[] { "已刷卡未发放", "", "已发放" }, C(wz, "单据状态"));
         Assert.Equal(new[] { 1m, 0m, 2m }, N(wz, "消耗"));
+        Assert.Equal(new[] { 0m, 5.5m, 0m }, N(wz, "充值"));
         wz = da.fn查询物资台账(false, "", true, "S04", false, true, false, false, "", false, "", false, 0, 0, false, d0, false, d0).Tables[0];
         Assert.Equal(new[] { "T4-2" }, C(wz, "单据编号"));
         wz = da.fn查询物资台账(true, "SW04", false, "", false, false, true, false, "", false, "", false, 0, 0, false, d0, false, d0).Tables[0];

@@ -393,7 +393,7 @@ select
 ,LX.口径名称 as 类型名称 
 ,BM.部门编码
 ,BM.部门名称
-, 0 as 充值
+,CONVERT(DECIMAL(18,4),0) as 充值
 ,DJ.计划数量 AS 消耗
 ,CONVERT(VARCHAR(50),NULL) as 充值周期年月
 ,USR.用户姓名  as 操作员姓名
