@@ -13,15 +13,14 @@ namespace SqlServerStandIn
         {
             "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.fff", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-dd HH:mm",
             "yyyy/MM/dd", "yyyy/M/d", "yyyy-M-d", "yyyy/M/d H:mm:ss", "yyyy-M-d H:mm:ss", "yyyyMMdd",
+            "MM/dd/yyyy HH:mm:ss", "MM/dd/yyyy",
         };
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
         /// <summary>A text that is a date (ISO forms, or month/day/year as a us_english server reads it; never the client's culture).</summary>
         internal static bool TryDate(string s, out DateTime d)
         {
-            s = s.Trim();
-            if (DateTime.TryParseExact(s, s_dateFormats, Inv, DateTimeStyles.None, out d)) return true;
-            return DateTime.TryParseExact(s, new[] { Inv.DateTimeFormat.ShortDatePattern + " " + Inv.DateTimeFormat.LongTimePattern, Inv.DateTimeFormat.ShortDatePattern }, Inv, DateTimeStyles.None, out d);
+            return DateTime.TryParseExact(s.Trim(), s_dateFormats, Inv, DateTimeStyles.None, out d);
         }
 
         /// <summary>A .NET value as SQLite stores it.</summary>
