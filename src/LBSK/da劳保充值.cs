@@ -882,7 +882,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             // Catching only to rethrow changes nothing but the stack trace.
             try
             {
-                string value = "";
+                string v_流水号 = "";
                 Pub.DataAccessBase.DbParameters v_param = new Pub.DataAccessBase.DbParameters();
                 Pub.DataAccessBase.DbParameter v_return = new Pub.DataAccessBase.DbParameter("Ret", "int", 4, System.Data.ParameterDirection.ReturnValue, 0);
                 v_param.Add(v_return);
@@ -890,13 +890,13 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 // Pass 1 to move the serial number on by one and get the new value, or 0 to read
                 // the current value without writing.
                 v_param.Add(new Pub.DataAccessBase.DbParameter("@写流水号", "int", 1, System.Data.ParameterDirection.Input, v_写流水号));
-                Pub.DataAccessBase.DbParameter v_write = new Pub.DataAccessBase.DbParameter("@输出流水号", "varchar", 100, System.Data.ParameterDirection.Output, value);
-                v_param.Add(v_write);
+                Pub.DataAccessBase.DbParameter v_输出流水号 = new Pub.DataAccessBase.DbParameter("@输出流水号", "varchar", 100, System.Data.ParameterDirection.Output, v_流水号);
+                v_param.Add(v_输出流水号);
                 DataBase.RunSQLProcedure("dbo.sp_GetNewID", v_param);
                 // The serial number comes back in the output parameter; the return value parameter
                 // is added but never read.
-                value = v_write.Value.ToString();
-                return value;
+                v_流水号 = v_输出流水号.Value.ToString();
+                return v_流水号;
             }
             catch (System.Exception ex)
             {
