@@ -100,21 +100,21 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 DataBase.beginTran();
 
                 //查询账户余额
-                Data劳保刷卡_申请凭证 cur = null;
+                Data劳保刷卡_申请凭证 v_最新凭证 = null;
                 try
                 {
-                    cur = new Data劳保刷卡_申请凭证();
+                    v_最新凭证 = new Data劳保刷卡_申请凭证();
                     decimal v_账户总额 =0.00M, v_占用总额= 0.00M;
 
                     // The list and totals are re-read inside the transaction and compared with
                     // what the caller showed the employee; any difference aborts the confirmation.
-                    this.fn查询劳保待领物资列表(cur,v_职工编码, out v_占用总额, out v_账户总额);
+                    this.fn查询劳保待领物资列表(v_最新凭证,v_职工编码, out v_占用总额, out v_账户总额);
 
                     bool flag = true;
                     if (flag)
                     {
                         //核对账户余额
-                        if (v_原账户总额!= v_账户总额 || v_原占用金额 != v_占用总额 || source.申请凭证.Rows.Count != cur.申请凭证.Rows.Count)
+                        if (v_原账户总额!= v_账户总额 || v_原占用金额 != v_占用总额 || source.申请凭证.Rows.Count != v_最新凭证.申请凭证.Rows.Count)
                         {
                             flag = false;
                         }
@@ -128,34 +128,34 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                         // change.
                         for (int i = 0; i < source.申请凭证.Rows.Count; i++)
                         {
-                            if (source.申请凭证[i]["材料编码"].ToString() != cur.申请凭证.Rows[i]["材料编码"].ToString())
+                            if (source.申请凭证[i]["材料编码"].ToString() != v_最新凭证.申请凭证.Rows[i]["材料编码"].ToString())
                             {
                                 flag = false; break;
                             }
                             // 单价 and the codes are compared as text, while quantities go through
                             // ToDecimal, so 1.0 and 1.00 are equal for quantities but a price
                             // formatted differently counts as a change.
-                            if (source.申请凭证[i]["单价"].ToString() != cur.申请凭证.Rows[i]["单价"].ToString())
+                            if (source.申请凭证[i]["单价"].ToString() != v_最新凭证.申请凭证.Rows[i]["单价"].ToString())
                             {
                                 flag = false; break;
                             }
-                            if (source.申请凭证[i]["类型"].ToString() != cur.申请凭证.Rows[i]["类型"].ToString())
+                            if (source.申请凭证[i]["类型"].ToString() != v_最新凭证.申请凭证.Rows[i]["类型"].ToString())
                             {
                                 flag = false; break;
                             }
-                            if (ConvertEx.ToDecimal(source.申请凭证[i]["结存数量"]) != ConvertEx.ToDecimal(cur.申请凭证.Rows[i]["结存数量"]))
+                            if (ConvertEx.ToDecimal(source.申请凭证[i]["结存数量"]) != ConvertEx.ToDecimal(v_最新凭证.申请凭证.Rows[i]["结存数量"]))
                             {
                                 flag = false; break;
                             }
-                            if (ConvertEx.ToDecimal(source.申请凭证[i]["占用数量"]) != ConvertEx.ToDecimal(cur.申请凭证.Rows[i]["占用数量"]))
+                            if (ConvertEx.ToDecimal(source.申请凭证[i]["占用数量"]) != ConvertEx.ToDecimal(v_最新凭证.申请凭证.Rows[i]["占用数量"]))
                             {
                                 flag = false; break;
                             }
-                            if (ConvertEx.ToDecimal(source.申请凭证[i]["可领数量"]) != ConvertEx.ToDecimal(cur.申请凭证.Rows[i]["可领数量"]))
+                            if (ConvertEx.ToDecimal(source.申请凭证[i]["可领数量"]) != ConvertEx.ToDecimal(v_最新凭证.申请凭证.Rows[i]["可领数量"]))
                             {
                                 flag = false; break;
                             }
-                            if (source.申请凭证[i]["仓库编码"].ToString() != cur.申请凭证.Rows[i]["仓库编码"].ToString())
+                            if (source.申请凭证[i]["仓库编码"].ToString() != v_最新凭证.申请凭证.Rows[i]["仓库编码"].ToString())
                             {
                                 flag = false; break;
                             }
@@ -169,10 +169,10 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                 }
                 finally
                 {
-                    // cur is assigned on the first line of the try, so it is set here unless its
+                    // v_最新凭证 is assigned on the first line of the try, so it is set here unless its
                     // constructor itself threw.
-                    cur.Clear();
-                    cur.Dispose();
+                    v_最新凭证.Clear();
+                    v_最新凭证.Dispose();
                 }
 
                 //执行确认
