@@ -110,18 +110,15 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                     // what the caller showed the employee; any difference aborts the confirmation.
                     this.fn查询劳保待领物资列表(v_最新凭证,v_职工编码, out v_占用总额, out v_账户总额);
 
-                    bool flag = true;
-                    if (flag)
+                    bool v_未修改 = true;
+                    //核对账户余额
+                    if (v_原账户总额!= v_账户总额 || v_原占用金额 != v_占用总额 || source.申请凭证.Rows.Count != v_最新凭证.申请凭证.Rows.Count)
                     {
-                        //核对账户余额
-                        if (v_原账户总额!= v_账户总额 || v_原占用金额 != v_占用总额 || source.申请凭证.Rows.Count != v_最新凭证.申请凭证.Rows.Count)
-                        {
-                            flag = false;
-                        }
+                        v_未修改 = false;
                     }
 
                     //核对列表
-                    if (flag)
+                    if (v_未修改)
                     {
                         // Rows are matched by position, so this relies on the procedure returning
                         // rows in a stable order; the same items in another order count as a
@@ -130,39 +127,39 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                         {
                             if (source.申请凭证[i]["材料编码"].ToString() != v_最新凭证.申请凭证.Rows[i]["材料编码"].ToString())
                             {
-                                flag = false; break;
+                                v_未修改 = false; break;
                             }
                             // 单价 and the codes are compared as text, while quantities go through
                             // ToDecimal, so 1.0 and 1.00 are equal for quantities but a price
                             // formatted differently counts as a change.
                             if (source.申请凭证[i]["单价"].ToString() != v_最新凭证.申请凭证.Rows[i]["单价"].ToString())
                             {
-                                flag = false; break;
+                                v_未修改 = false; break;
                             }
                             if (source.申请凭证[i]["类型"].ToString() != v_最新凭证.申请凭证.Rows[i]["类型"].ToString())
                             {
-                                flag = false; break;
+                                v_未修改 = false; break;
                             }
                             if (ConvertEx.ToDecimal(source.申请凭证[i]["结存数量"]) != ConvertEx.ToDecimal(v_最新凭证.申请凭证.Rows[i]["结存数量"]))
                             {
-                                flag = false; break;
+                                v_未修改 = false; break;
                             }
                             if (ConvertEx.ToDecimal(source.申请凭证[i]["占用数量"]) != ConvertEx.ToDecimal(v_最新凭证.申请凭证.Rows[i]["占用数量"]))
                             {
-                                flag = false; break;
+                                v_未修改 = false; break;
                             }
                             if (ConvertEx.ToDecimal(source.申请凭证[i]["可领数量"]) != ConvertEx.ToDecimal(v_最新凭证.申请凭证.Rows[i]["可领数量"]))
                             {
-                                flag = false; break;
+                                v_未修改 = false; break;
                             }
                             if (source.申请凭证[i]["仓库编码"].ToString() != v_最新凭证.申请凭证.Rows[i]["仓库编码"].ToString())
                             {
-                                flag = false; break;
+                                v_未修改 = false; break;
                             }
                         }
                     }
 
-                    if (flag == false)
+                    if (v_未修改 == false)
                     {
                         throw new Exception("数据已在其他地方修改，请在系统自动刷新后再试！");
                     }
