@@ -455,7 +455,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
         {
             // Five slots: code, name, pinyin, specification, stock unit; when the code is not
             // found, all five stay null.
-            string[] rs = new string[5];
+            string[] v_str材料信息 = new string[5];
 
             StringBuilder sbsql = new StringBuilder();
             sbsql.Append(@"SELECT   WL.材料编码 AS 材料编码
@@ -470,13 +470,13 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
             if (ds.Tables["材料信息"].Rows.Count > 0)
             {
                 // Echoes the caller's code rather than the stored one.
-                rs[0] = v_str材料编码;
-                rs[1] = ConvertEx.ToString(ds.Tables["材料信息"].Rows[0]["材料名称"]);
-                rs[2] = ConvertEx.ToString(ds.Tables["材料信息"].Rows[0]["拼音码"]);
-                rs[3] = ConvertEx.ToString(ds.Tables["材料信息"].Rows[0]["规格"]);
-                rs[4] = ConvertEx.ToString(ds.Tables["材料信息"].Rows[0]["库存单位"]);
+                v_str材料信息[0] = v_str材料编码;
+                v_str材料信息[1] = ConvertEx.ToString(ds.Tables["材料信息"].Rows[0]["材料名称"]);
+                v_str材料信息[2] = ConvertEx.ToString(ds.Tables["材料信息"].Rows[0]["拼音码"]);
+                v_str材料信息[3] = ConvertEx.ToString(ds.Tables["材料信息"].Rows[0]["规格"]);
+                v_str材料信息[4] = ConvertEx.ToString(ds.Tables["材料信息"].Rows[0]["库存单位"]);
             }
-            return rs;
+            return v_str材料信息;
         }
     }
 }
