@@ -19,7 +19,7 @@ namespace DorleNix.DataAccess.BELNEREN.SCHCX_OLD {
                     this.DataBase.beginTran();
                 }
 
-                long v_最大部门明细ID = ConvertEx.ToInt64(DataBase.GetScalarBySql("select max(ID) from 部门明细")) + 1;
+                long v_新部门明细ID = ConvertEx.ToInt64(DataBase.GetScalarBySql("select max(ID) from 部门明细")) + 1;
 
                 for (int i_行索引 = 0; i_行索引 < v_tab申请单.Rows.Count; i_行索引++) {
                     sbSql.AppendLine(@"INSERT INTO 部门明细(
@@ -50,7 +50,7 @@ namespace DorleNix.DataAccess.BELNEREN.SCHCX_OLD {
 ,[对方工程]
 )
 select 
- ID="+ConvertEx.ToString(v_最大部门明细ID)+@"
+ ID="+ConvertEx.ToString(v_新部门明细ID)+@"
 ,年=" + ConvertEx.ToSQLValue(v_tab申请单.Rows[i_行索引]["年"], v_tab申请单.Columns["年"].DataType)+@"
 ,月=" + ConvertEx.ToSQLValue(v_tab申请单.Rows[i_行索引]["月"], v_tab申请单.Columns["月"].DataType) + @"
 ,日期=" + ConvertEx.ToSQLValue(v_tab申请单.Rows[i_行索引]["日期"], v_tab申请单.Columns["日期"].DataType) + @"
@@ -77,7 +77,7 @@ select
 ,对方工程=" + ConvertEx.ToSQLValue(v_tab申请单.Rows[i_行索引]["对方工程"], v_tab申请单.Columns["对方工程"].DataType)+@"
 ");
 
-                    v_最大部门明细ID++;
+                    v_新部门明细ID++;
 
                     sbSql.AppendLine(@"INSERT INTO 部门明细(
 [ID]
@@ -107,7 +107,7 @@ select
 ,[工程编码]
 )
 select 
- ID=" + ConvertEx.ToString(v_最大部门明细ID)+@"
+ ID=" + ConvertEx.ToString(v_新部门明细ID)+@"
 ,年=" + ConvertEx.ToSQLValue(v_tab申请单.Rows[i_行索引]["年"], v_tab申请单.Columns["年"].DataType) + @"
 ,月=" + ConvertEx.ToSQLValue(v_tab申请单.Rows[i_行索引]["月"], v_tab申请单.Columns["月"].DataType) + @"
 ,日期=" + ConvertEx.ToSQLValue(v_tab申请单.Rows[i_行索引]["日期"], v_tab申请单.Columns["日期"].DataType) + @"
@@ -134,7 +134,7 @@ select
 ,工程编码=" + ConvertEx.ToSQLValue(v_tab申请单.Rows[i_行索引]["对方工程"], v_tab申请单.Columns["对方工程"].DataType)+@"
 ");
 
-                    v_最大部门明细ID++;
+                    v_新部门明细ID++;
                 }
 
 
@@ -432,12 +432,12 @@ LEFT JOIN 系统口径 ZT   ON BMMXSQ.状态=ZT.口径编码 and ZT.口径类别
             return maxID;
         }
         public void fn更新部门明细申请NewID(DorleNix.Common.BELNEREN.SCHCX_OLD.Data部门明细申请 source) {
-            int maxID = this.fn查询部门明细申请MaxID() + 1;
+            int newID = this.fn查询部门明细申请MaxID() + 1;
 
             for (int i = 0; i < source.部门明细申请.Rows.Count; i++) {
                 if (source.部门明细申请.Rows[i].RowState == DataRowState.Added) {
-                    source.部门明细申请.Rows[i]["单据ID"] = maxID;
-                    maxID++;
+                    source.部门明细申请.Rows[i]["单据ID"] = newID;
+                    newID++;
 
                 }
 
