@@ -171,8 +171,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLPSSK
 
             // A null or non-numeric scalar is turned into an int by ConvertEx before the test;
             // only a count above zero returns true.
-            object objectTemp = DataBase.GetScalarBySql(strBufferSql.ToString());
-            if (ConvertEx.ToInt32(objectTemp) > 0)
+            if (ConvertEx.ToInt32(DataBase.GetScalarBySql(strBufferSql.ToString())) > 0)
             {
                 return true;
             }
@@ -243,8 +242,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLPSSK
                                                  and YHBM.用户编码='{1}'
                                           ",fn转义(v_str部门编码),
                                           fn转义(v_str用户编码)));
-            object objectTemp = DataBase.GetScalarBySql(strBufferSql.ToString());
-            if (ConvertEx.ToInt32(objectTemp) > 0)
+            if (ConvertEx.ToInt32(DataBase.GetScalarBySql(strBufferSql.ToString())) > 0)
             {
                 return true;
             }
