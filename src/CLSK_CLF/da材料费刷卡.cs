@@ -43,8 +43,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_CLF
             // Year is padded to four digits and month to two; for example 2024 and 3 give "exec
             // wl_刷卡_材料费汇总 2024,03,'dept'".
             strBufferSql.Append("exec wl_刷卡_材料费汇总 "+v_年.ToString("0000")+","+v_月.ToString("00")+",'" + fn转义(v_部门编码) + "'");
-            DataSet dataSetResult = DataBase.GetDataSetBySql(strBufferSql.ToString(), "材料费汇总");
-            return dataSetResult;
+            return DataBase.GetDataSetBySql(strBufferSql.ToString(), "材料费汇总");
         }
 
         public DataSet fn查询待刷卡材料(string v_部门编码)
@@ -207,8 +206,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_CLF
             strBufferSql.Append("," + (v_是否查询已占用未消耗 ? "1" : "0"));
             strBufferSql.Append("," + (v_是否查询已消耗 ? "1" : "0"));
             strBufferSql.Append(","+0);
-            DataSet dataSetResult = DataBase.GetDataSetBySql(strBufferSql.ToString(), "待刷卡材料");
-            return dataSetResult;
+            return DataBase.GetDataSetBySql(strBufferSql.ToString(), "待刷卡材料");
         }
 	}
 
