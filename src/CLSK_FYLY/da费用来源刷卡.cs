@@ -34,8 +34,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY
                     + ",'" + v_部门编码 + "',2");
             }
 
-            DataSet ds = this.DataBase.GetDataSetBySql(sb.ToString(), "费用来源汇总");
-            return ds;
+            return this.DataBase.GetDataSetBySql(sb.ToString(), "费用来源汇总");
 
         }
 
@@ -48,8 +47,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY
             sb.Append("exec wl_刷卡_材料消耗用途汇总 " + v_年.ToString("0000") + "," + v_月.ToString("00")
                 + ",'" + v_部门编码 + "'");
 
-            DataSet ds = this.DataBase.GetDataSetBySql(sb.ToString(), "用途汇总");
-            return ds;
+            return this.DataBase.GetDataSetBySql(sb.ToString(), "用途汇总");
         }
 
         public DataSet fn查询待刷卡材料(string v_部门编码)
@@ -130,16 +128,15 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY
             sb.Append("," + (v_是否查询已消耗 == true ? "1" : "0")); //	[是否查询已消耗]  --1表示查询，0表示不查询
             sb.Append("," + 0); //	[显示前多少条]  --0表示显示所有信息
 
-            DataSet ds = this.DataBase.GetDataSetBySql(sb.ToString(), "待刷卡材料");
-            return ds;
+            return this.DataBase.GetDataSetBySql(sb.ToString(), "待刷卡材料");
         }
 
         public void fn退回料单刷卡(DataTable v_Row料单, string v_操作员, bool v_使用事务)
         {
-            StringBuilder v_StringBuilder = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             for (int i = 0; i < v_Row料单.Rows.Count; i++)
             {
-                v_StringBuilder.AppendLine(string.Format("exec sp_executesql N'UPDATE 材料单据 " +
+                sb.AppendLine(string.Format("exec sp_executesql N'UPDATE 材料单据 " +
                     "SET 料单状态=2  where [ID]=@1 and 料单状态=3 ',N'@1[int]',@1={0}"
                     , Convert.ToInt64(v_Row料单.Rows[i]["ID"], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)));
             }
@@ -149,7 +146,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY
                 if (v_使用事务)
                     this.DataBase.beginTran();
 
-                this.DataBase.ExecuteSql(v_StringBuilder.ToString());
+                this.DataBase.ExecuteSql(sb.ToString());
                 if (v_使用事务)
                     this.DataBase.commitTran();
             }
@@ -164,10 +161,10 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY
 
         public void fn确认料单刷卡(DataTable v_Row料单, string v_操作员, bool v_使用事务)
         {
-            StringBuilder v_StringBuilder = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             for (int i = 0; i < v_Row料单.Rows.Count; i++)
             {
-                v_StringBuilder.AppendLine(string.Format("exec wl_刷卡_费用来源确认 {0},'{1}'"
+                sb.AppendLine(string.Format("exec wl_刷卡_费用来源确认 {0},'{1}'"
                     , Convert.ToInt64(v_Row料单.Rows[i]["ID"], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture), fn转义(v_操作员)));
             }
 
@@ -176,7 +173,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY
                 if (v_使用事务)
                     this.DataBase.beginTran();
 
-                this.DataBase.ExecuteSql(v_StringBuilder.ToString());
+                this.DataBase.ExecuteSql(sb.ToString());
                 if (v_使用事务)
                     this.DataBase.commitTran();
             }
