@@ -18,7 +18,6 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY_OLD
         public DataSet fn查询费用来源汇总(int v_年, int v_月, string v_部门编码, bool v_是否只显示待刷卡信息)
         {
             StringBuilder mySql = new StringBuilder();
-            DataSet v_Ds;
             if (!v_是否只显示待刷卡信息)
             {
                 // The last argument picks the mode: 1 returns all sources and 2 returns only those
@@ -31,8 +30,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY_OLD
                 mySql.Append("exec wl_刷卡_费用来源汇总_jgz " + v_年.ToString("0000") + "," + v_月.ToString("00")
                        + ",'" + fn转义(v_部门编码) + "',2");
             }
-            v_Ds = DataBase.GetDataSetBySql(mySql.ToString(), "费用来源汇总");
-            return v_Ds;
+            return DataBase.GetDataSetBySql(mySql.ToString(), "费用来源汇总");
         }
 
         public DataSet fn查询待刷卡材料(string v_部门编码)
@@ -80,8 +78,7 @@ namespace DorleNix.DataAccess.BELNEREN.CLSK_FYLY_OLD
             mySql.Append("," + (v_是否查询已占用未消耗 ? "1" : "0"));
             mySql.Append("," + (v_是否查询已消耗 ? "1" : "0"));
 
-            DataSet v_Ds = DataBase.GetDataSetBySql(mySql.ToString(), "待刷卡材料");
-            return v_Ds;
+            return DataBase.GetDataSetBySql(mySql.ToString(), "待刷卡材料");
         }
         /// <summary>
         /// 退回料单刷卡
