@@ -61,11 +61,11 @@ Where
                 sb.Append("  AND  a.科目编码='" + v_科目编码 + "' ");
             if (v_是否查询年月)
             {
-                var v_日期 = new DateTime(v_年, v_月, 1);
-                var v_日期a = v_日期.AddMonths(1);
+                var v_查询年月 = new DateTime(v_年, v_月, 1);
+                var v_查询年月_下月 = v_查询年月.AddMonths(1);
 
-                sb.Append("  AND  a.日期>='" + v_日期.ToString("yyyy-MM-dd") + "'  ");
-                sb.Append("  AND  a.日期<'" + v_日期a.ToString("yyyy-MM-dd") + "'  ");
+                sb.Append("  AND  a.日期>='" + v_查询年月.ToString("yyyy-MM-dd") + "'  ");
+                sb.Append("  AND  a.日期<'" + v_查询年月_下月.ToString("yyyy-MM-dd") + "'  ");
             }
             if (v_是否查询开始日期)
                 sb.Append("  AND  a.日期>='" + v_开始日期.ToString("yyyy-MM-dd") + "'  ");
