@@ -74,8 +74,7 @@ Where
             if (v_是否查询单据编号)
                 sb.Append("  AND  a.单据编号 like '%" + v_单据编号 + "%'  ");
             sb.Append(" Order by a.日期,a.单据编号 ");
-            DataSet ds = DataBase.GetDataSetBySql(sb.ToString(), "");
-            return ds;
+            return DataBase.GetDataSetBySql(sb.ToString(), "");
         }
 
         public DataSet fn查询市场化刷卡汇总(string v_部门编码, int v_年, int v_月,string v_科目编码)
@@ -230,9 +229,7 @@ Where
                         ORDER BY T.科目编码,T.科目名称
                                 ");
             }
-            DataSet ds = DataBase.GetDataSetBySql(sb.ToString(), "");
-
-            return ds;
+            return DataBase.GetDataSetBySql(sb.ToString(), "");
         }
 
         public decimal fn查询市场化刷卡审批占用金额(string v_部门编码, int v_年, int v_月, string v_科目编码)
@@ -266,9 +263,7 @@ Where
                 sb.Append(" AND B.科目编码 = '" + v_科目编码 + "'");
             }
 
-            Decimal v_占用金额 = ConvertEx.ToDecimal(DataBase.GetScalarBySql(sb.ToString()));
-
-            return v_占用金额;
+            return ConvertEx.ToDecimal(DataBase.GetScalarBySql(sb.ToString()));
         }
 
         public DataSet fn查询市场化刷卡明细(string v_部门编码, int v_年, int v_月, string v_科目编码)
@@ -320,8 +315,7 @@ Where
                 sb.Append(" AND B.科目编码 = '" + v_科目编码 + "'");
             }
 
-            DataSet ds = DataBase.GetDataSetBySql(sb.ToString(), "");
-            return ds;
+            return DataBase.GetDataSetBySql(sb.ToString(), "");
         }
 
         public DataSet fn市场化确认结算(int v_年, int v_月, string v_部门编码, string v_科目编码, decimal v_结算金额, int v_int是否链式确认, string v_str对方部门编码, string v_str对方科目编码, string v_str操作员)
@@ -363,8 +357,7 @@ Where
 
                         ");
 
-            DataSet ds = DataBase.GetDataSetBySql(sb.ToString(), "市场化刷卡结算");
-            return ds;
+            return DataBase.GetDataSetBySql(sb.ToString(), "市场化刷卡结算");
 
         }
 
@@ -388,8 +381,7 @@ Where
                 + @"'
                         ");
 
-            DataSet ds = this.DataBase.GetDataSetBySql(sb.ToString(), "市场化刷卡结算");
-            return ds;
+            return this.DataBase.GetDataSetBySql(sb.ToString(), "市场化刷卡结算");
         }
 
         public DataSet fn市场化科目对照部门(string v_str科目编码)
