@@ -187,7 +187,6 @@ namespace DorleNix.DataAccess.BELNEREN.GRSKCX
             , string v_分配类别, string v_收入类别组)
         {
             StringBuilder v_strSql = new StringBuilder();
-            DataSet ds = null;
             try
             {
 
@@ -247,8 +246,7 @@ namespace DorleNix.DataAccess.BELNEREN.GRSKCX
                 }
 
 
-                ds = DataBase.GetDataSetBySql(v_strSql.ToString(), "部门收入");
-                return ds;
+                return DataBase.GetDataSetBySql(v_strSql.ToString(), "部门收入");
             }
             catch (Exception err)
             {
