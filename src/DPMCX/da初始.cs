@@ -21,8 +21,7 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX
                 StringBuilder strBufferSql = new StringBuilder();
                 // Returns the raw setting text. da大屏幕.fn页面切换时间 reads the same key as an int.
                 strBufferSql.Append("select 参数值 from config  WITH(NOLOCK)  WHERE 参数='DPM大屏幕页面切换间隔时间'");
-                string 参数值 = ConvertEx.ToString(DataBase.GetScalarBySql(strBufferSql.ToString()));
-                return 参数值;
+                return ConvertEx.ToString(DataBase.GetScalarBySql(strBufferSql.ToString()));
             }
             catch (Exception objException)
             {
