@@ -23,8 +23,7 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX
                 // last two the month, so "202403" gives 2024 and 3.
                 strBufferSql.Append("select cast(left(值,4) as int) as 年,cast(right(值,2) as int)  as 月 from 系统参数  WITH(NOLOCK)  WHERE 名称='市场化月结月份'");
                 // Throws when no parameter row exists, because Rows[0] is empty.
-                DataRow dataRow月结期间 = DataBase.GetDataSetBySql(strBufferSql.ToString(), "参数").Tables[0].Rows[0];
-                return dataRow月结期间;
+                return DataBase.GetDataSetBySql(strBufferSql.ToString(), "参数").Tables[0].Rows[0];
             }
             catch (Exception objException)
             {
@@ -40,8 +39,7 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX
                 // The date goes in as ISO 8601 text (yyyy-MM-ddTHH:mm:ss), which the server reads
                 // the same under any language. The int flag is sent as a quoted string.
                 strBufferSql.Append(" EXEC sp_DPM_材料查询_领导查询_按部门 '" + v_当前日期.ToString("s") + "','"+v_是否生成合计+"'");
-                DataSet dataSetResult = DataBase.GetDataSetBySql(strBufferSql.ToString(), "材料查询_领导查询_按部门");
-                return dataSetResult;
+                return DataBase.GetDataSetBySql(strBufferSql.ToString(), "材料查询_领导查询_按部门");
             }
             catch (Exception objException)
             {
@@ -55,8 +53,7 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX
             {
                 StringBuilder strBufferSql = new StringBuilder();
                 strBufferSql.Append("exec sp_DPM_部门分项费用汇总表");
-                DataSet dataSetResult = DataBase.GetDataSetBySql(strBufferSql.ToString(), "部门分项费用汇总表");
-                return dataSetResult;
+                return DataBase.GetDataSetBySql(strBufferSql.ToString(), "部门分项费用汇总表");
             }
             catch (Exception objException)
             {
@@ -73,8 +70,7 @@ namespace DorleNix.DataAccess.BELNEREN.DPMCX
                 // The setting is stored in seconds and returned in milliseconds, so 15 gives
                 // 15000. A missing or non-numeric value gives whatever ConvertEx.ToInt32 returns,
                 // times 1000.
-                Int32 每页显示秒数 = ConvertEx.ToInt32(DataBase.GetScalarBySql(strBufferSql.ToString())) * 1000;
-                return 每页显示秒数;
+                return ConvertEx.ToInt32(DataBase.GetScalarBySql(strBufferSql.ToString())) * 1000;
             }
             catch (Exception objException)
             {
