@@ -80,7 +80,7 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
         {
             // Slot 0 holds the worker name and slot 1 the material name; an unmatched code yields
             // whatever ConvertEx makes of a missing scalar.
-            string[] rs = new string[2];
+            string[] v_str职工与材料信息 = new string[2];
 
             StringBuilder v_sbsql职工 = new StringBuilder();
             StringBuilder v_sbsql材料 = new StringBuilder();
@@ -91,10 +91,10 @@ namespace DorleNix.DataAccess.BELNEREN.LBSK
                                      FROM dbo.物料
                                      WHERE 材料编码 = '" + fn转义(v_str材料编码) + "' ");
 
-            rs[0] = ConvertEx.ToString(this.DataBase.GetScalarBySql(v_sbsql职工.ToString()));
-            rs[1] = ConvertEx.ToString(this.DataBase.GetScalarBySql(v_sbsql材料.ToString()));
+            v_str职工与材料信息[0] = ConvertEx.ToString(this.DataBase.GetScalarBySql(v_sbsql职工.ToString()));
+            v_str职工与材料信息[1] = ConvertEx.ToString(this.DataBase.GetScalarBySql(v_sbsql材料.ToString()));
 
-            return rs;
+            return v_str职工与材料信息;
         }
     }
 }
