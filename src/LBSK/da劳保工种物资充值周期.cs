@@ -6,7 +6,6 @@ using Pub;
 using Pub.DataAccess;
 
 using DorleNix.Common.BELNEREN.LBSK;
-using System.Text;
 
 namespace DorleNix.DataAccess.BELNEREN.LBSK
 {

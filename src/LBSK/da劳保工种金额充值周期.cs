@@ -4,7 +4,6 @@ using System.Text;
 using Pub;
 using Pub.DataAccess;
 using DorleNix.Common.BELNEREN.LBSK;
-using System.Text;
 
 namespace DorleNix.DataAccess.BELNEREN.LBSK
 {
